@@ -1,0 +1,10 @@
+namespace LitJson
+{
+    enum Condition {
+        InArray,
+        InObject,
+        NotAProperty,
+        Property,
+        Value
+    }
+}

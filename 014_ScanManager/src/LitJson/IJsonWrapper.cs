@@ -1,0 +1,34 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+
+namespace LitJson
+{
+    public interface IJsonWrapper : IList, IOrderedDictionary
+    {
+        bool IsArray   { get; }
+        bool IsBoolean { get; }
+        bool IsDouble  { get; }
+        bool IsInt     { get; }
+        bool IsLong    { get; }
+        bool IsObject  { get; }
+        bool IsString  { get; }
+
+        bool    GetBoolean ();
+        decimal GetDouble  ();
+        int     GetInt     ();
+        JsonType GetJsonType ();
+        long    GetLong    ();
+        string  GetString  ();
+
+        void SetBoolean (bool val);
+        void SetDouble  (decimal val);
+        void SetInt     (int val);
+        void SetJsonType (JsonType type);
+        void SetLong    (long val);
+        void SetString  (string val);
+
+        string ToJson ();
+        void   ToJson (JsonWriter writer);
+    }
+}

@@ -1,0 +1,5 @@
+namespace LitJson
+{
+    delegate object ImporterFunc (object input);
+    public delegate TValue ImporterFunc<TJson, TValue> (TJson input);
+}

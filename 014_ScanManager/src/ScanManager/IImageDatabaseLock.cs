@@ -1,0 +1,10 @@
+using System;
+
+namespace ScanManager
+{
+    public interface IImageDatabaseLock : IDisposable 
+    {
+        void Lock();
+        void Unlock();
+    }
+}

@@ -1,0 +1,9 @@
+using Mivolix.Imaging.IO;
+
+namespace ScanManager
+{
+    public interface IImageMetadataProcessor
+    {
+        void Process(IImageFile file);
+    }
+}
