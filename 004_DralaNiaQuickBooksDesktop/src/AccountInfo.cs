@@ -82,7 +82,7 @@ namespace DralaNia.QuickBooksDesktop
             get
             {
                 // Asks only for these fields, so the parser below never fills anything else.
-                return QBXMLUtil.buildQueryRqXML("Account",
+                return QBXMLUtil.buildQueryRqXML("AccountQuery",
 
                     new string[] { "ListID", "FullName", "Name", "Sublevel", "AccountType", "ParentRef" },
 

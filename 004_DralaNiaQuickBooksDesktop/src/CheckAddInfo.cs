@@ -136,7 +136,7 @@ namespace DralaNia.QuickBooksDesktop
         {
             get
             {
-                return "CheckAdd";
+                return "Check";
             }
         }
     }

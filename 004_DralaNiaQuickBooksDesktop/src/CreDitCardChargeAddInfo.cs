@@ -117,7 +117,7 @@ namespace DralaNia.QuickBooksDesktop
 
                 // ItemName "CreditCardCharge" plus the helper's suffixes gives the
                 // CreditCardChargeAddRq/CreditCardChargeAdd pair. The caller looks for the
-                // response as ItemName + "Rs".
+                // response as ItemName + "AddRs".
                 reqElm = QBXMLUtil.AppendAddRequestElement(xmlDoc, txnAddRq, ItemName);
                 QBXMLUtil.AddElement(xmlDoc, reqElm, "AccountRef", "ListID", AccountRefId);
                 QBXMLUtil.AddElement(xmlDoc, reqElm, "PayeeEntityRef", "ListID", PayeeEntityRefId);
@@ -157,7 +157,7 @@ namespace DralaNia.QuickBooksDesktop
         {
             get
             {
-                return "CreditCardChargeAdd";
+                return "CreditCardCharge";
             }
         }
     }

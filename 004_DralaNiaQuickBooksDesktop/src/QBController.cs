@@ -114,7 +114,7 @@ namespace DralaNia.QuickBooksDesktop
                 var envelope = QBXMLUtil.buildRqEnvelope(doc);
 
                 var billElement = QBXMLUtil.AppendAddRequestElement(doc, envelope, this.ItemName);
-                QBXMLUtil.AddElement(doc, billElement, "VendorRef.ListID", "ListID", VenderRefId);
+                QBXMLUtil.AddElement(doc, billElement, "VendorRef", "ListID", VenderRefId);
                 // TxnDate is always emitted, unlike RefNumber and Memo, which are left out when
                 // null or empty.
                 QBXMLUtil.AddElement(doc, billElement, "TxnDate", null, getDateString(TxnDate));
@@ -131,7 +131,7 @@ namespace DralaNia.QuickBooksDesktop
                 foreach (ExpenseLine exLine in ExpenseLineList)
                 {
                     var expenseLineElement = QBXMLUtil.AddElement(doc, billElement, "ExpenseLineAdd", null, null);
-                    QBXMLUtil.AddElement(doc, expenseLineElement, "AccountRef.ListID", "ListID", exLine.AccountRefId);
+                    QBXMLUtil.AddElement(doc, expenseLineElement, "AccountRef", "ListID", exLine.AccountRefId);
                     // Amounts are written with exactly two decimals, e.g. 12.5 becomes "12.50" and
                     // 3.456 becomes "3.46", using the current culture's format.
                     QBXMLUtil.AddElement(doc, expenseLineElement, "Amount", null, exLine.Amount.ToString("0.00"));
@@ -196,7 +196,7 @@ namespace DralaNia.QuickBooksDesktop
             get
             {
                 // Asks only for the Name and ListID fields, the two that GetListFormRsXml reads.
-                return QBXMLUtil.buildQueryRqXML("Vendor", new string[] { "Name", "ListID" }, null);
+                return QBXMLUtil.buildQueryRqXML("VendorQuery", new string[] { "Name", "ListID" }, null);
             }
         }
 

@@ -307,7 +307,7 @@ namespace DralaNia.QuickBooksDesktop
                 const string resultListElement = "ListID";
                 const string resultTxnId = "TxnID";
 
-                var xKey = resultListElementName + "Rs";
+                var xKey = resultListElementName + "AddRs";
 
                 XmlAttributeCollection xAclResultKey = xdoc.GetElementsByTagName(xKey).Item(0).Attributes;
 
@@ -317,16 +317,14 @@ namespace DralaNia.QuickBooksDesktop
                 result_item[resultSeverity] = xAclResultKey.GetNamedItem(resultSeverity)?.Value.ToString();
                 result_item[resultMessage] = xAclResultKey.GetNamedItem(resultMessage)?.Value.ToString();
 
-                // The path searched is //<name>Ret/<name>ListID__ListID. For example, with the
-                // name "VendorAdd" it looks for //VendorAddRet/VendorAddListID__ListID. The key is
-                // added only when the node exists.
-                XmlNode listID = xdoc.SelectSingleNode("//" + resultListElementName + "Ret/" + resultListElementName + resultListElement
-                    + "__" + resultListElement);
+                // The path searched is //<name>Ret/ListID. For example, with the name "Vendor" it
+                // looks for //VendorRet/ListID. The key is added only when the node exists.
+                XmlNode listID = xdoc.SelectSingleNode("//" + resultListElementName + "Ret/" + resultListElement);
                 if (listID != null)
                 {
                     result_item[resultListElement] = listID.InnerText;
                 }
-                XmlNode txnId = xdoc.SelectSingleNode("//" + resultListElementName + "Ret/" + resultListElementName + resultTxnId + "__" + resultTxnId);
+                XmlNode txnId = xdoc.SelectSingleNode("//" + resultListElementName + "Ret/" + resultTxnId);
                 if (txnId != null)
                 {
                     result_item[resultTxnId] = txnId.InnerText;

@@ -22,7 +22,7 @@ namespace DralaNia.QuickBooksDesktop
             XmlElement QueryElement;
             XmlElement QueryRq = buildRqEnvelope(xDoc);
 
-            QueryElement = xDoc.CreateElement(QueryRequest);
+            QueryElement = xDoc.CreateElement(QueryRequest + "Rq");
             QueryRq.AppendChild(QueryElement);
 
             if (fullName != null)

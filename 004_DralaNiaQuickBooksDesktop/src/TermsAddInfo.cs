@@ -45,8 +45,8 @@ namespace DralaNia.QuickBooksDesktop
             get
             {
                 // doItemAdd reads the response as StandardTermsAddRs, so this name must match the
-                // request target "StandardTerms" followed by "Add".
-                return "StandardTermsAdd";
+                // request target "StandardTerms".
+                return "StandardTerms";
             }
         }
 

@@ -86,7 +86,7 @@ namespace DralaNia.QuickBooksDesktop
             get
             {
                 return QBXMLUtil.buildQueryRqXML("TermsQuery",
-                    new string[]{ "Name", "ListID", "StdDueDays", "DiscountPercent" }, null);
+                    new string[]{ "Name", "ListID", "StdDueDays", "DiscountPct" }, null);
             }
         }
 
@@ -154,7 +154,7 @@ namespace DralaNia.QuickBooksDesktop
                                     days = int.Parse(nav.Value.Trim());
                                     hasNodes = nav.MoveToNext();
                                     continue;
-                                case "DiscountPercent":
+                                case "DiscountPct":
                                     // Parsed with the current culture, so a decimal point in the
                                     // value can be read differently under some cultures.
                                     discount = decimal.Parse(nav.Value.Trim());

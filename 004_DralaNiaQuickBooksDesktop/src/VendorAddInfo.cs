@@ -25,7 +25,7 @@ namespace DralaNia.QuickBooksDesktop
         {
             get
             {
-                return "VendorAdd";
+                return "Vendor";
             }
         }
 
@@ -35,7 +35,7 @@ namespace DralaNia.QuickBooksDesktop
             {
                 var xmlDoc = new System.Xml.XmlDocument();
                 System.Xml.XmlElement envelope = QBXMLUtil.buildRqEnvelope(xmlDoc);
-                // Here ItemName is "VendorAdd", so this builds VendorAddAddRq/VendorAddAdd.
+                // Here ItemName is "Vendor", so this builds VendorAddRq/VendorAdd.
                 // doItemAdd then looks for VendorAddRs in the response.
                 System.Xml.XmlElement addRq = QBXMLUtil.AppendAddRequestElement(xmlDoc, envelope, this.ItemName);
 
