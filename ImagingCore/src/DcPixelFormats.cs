@@ -22,9 +22,9 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         Bpp1 = BlackWhite,
         BPP_1 = BlackWhite,
         BPP1_BW = BlackWhite,
-        BW_1BPP = Indexed1BW,
 
-        // 8 bits per pixel, gray.
+        // 8 bits per pixel, gray (009 logs BW_1BPP pages with a bit depth of 8).
+        BW_1BPP = Gray8,
         BPP_8 = Gray8,
         Bpp8Indexed = Gray8,
 
