@@ -8,11 +8,6 @@ using System.IO;
 using Newtonsoft.Json;
 using System.Windows;
 using EPPlus.Util;
-using EPPlus.Images;
-using EPPlus.Component.Data;
-using EPPlus.Component.Command;
-using EPPlus.Component;
-using EPPlus.JsonVersion;
 
 
 namespace EPPlus.Data

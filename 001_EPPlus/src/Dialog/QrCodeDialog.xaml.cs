@@ -1,9 +1,7 @@
-using EPPlus.Framework;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
-using EPPlus.Common;
 
 namespace EPPlus.Dialog
 {

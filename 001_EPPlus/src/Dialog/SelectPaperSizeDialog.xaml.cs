@@ -1,5 +1,4 @@
-using EPPlus.Data.PrintManager;
-using EPPlus.Framework;
+using static EPPlus.Data.PrintManager;
 using EPPlus.Properties;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using EPPlus.UI;
+using EPPlus.Util;
 using MahApps.Metro.Controls;
 using System;
 using System.Windows;

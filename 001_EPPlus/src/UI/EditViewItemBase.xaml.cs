@@ -825,7 +825,7 @@ namespace EPPlus.UI
         /// centerX/centerY are in the centre-origin system and are converted to canvas left-top.
         /// The passed width/height are used instead of the item's own size, so they must match it.
         /// </summary>
-        protected void SetPositionByCenter(EditViewItemBase editViewItem, double centerX, double centerY, double width, double height)
+        protected static void SetPositionByCenter(EditViewItemBase editViewItem, double centerX, double centerY, double width, double height)
         {
             var tempCanvasX= editViewItem.ConvertToLeftTopCordinateX(centerX);
             var tempCanvasY = editViewItem.ConvertToLeftTopCordinateY(centerY);

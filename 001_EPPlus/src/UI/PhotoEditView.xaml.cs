@@ -10,7 +10,6 @@ using EPPlus.Data;
 using EPPlus.Dialog;
 using EPPlus.Properties;
 using EPPlus.Util;
-using EditViewControl;
 using Path = System.Windows.Shapes.Path;
 
 namespace EPPlus.UI
@@ -65,8 +64,8 @@ namespace EPPlus.UI
             // display the openfiledialog
             OpenFileDialog dlg = new OpenFileDialog
             {
-                Title = Resources.IDS_IMAGE_SELECTION,
-                Filter = Resources.IDS_IMAGE_FILE + AppConfig.AdditionalPhotoFileExtFilter,
+                Title = Properties.Resources.IDS_IMAGE_SELECTION,
+                Filter = Properties.Resources.IDS_IMAGE_FILE + AppConfig.AdditionalPhotoFileExtFilter,
                 InitialDirectory = AppConfig.GetDefaultPhotoDialogDir()
             };
 
@@ -81,11 +80,11 @@ namespace EPPlus.UI
 
                 if (photoEditView.IsOutOfMemory)
                 {
-                    MessageBoxUtil.ShowAlert(Resources.IDS_A09);
+                    MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A09);
                 }
                 else if (photoEditView.IsEmpty)
                 {
-                    MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                    MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
                 }
 
                 // An out-of-memory view is also empty, so it is discarded after the alert.
@@ -131,11 +130,11 @@ namespace EPPlus.UI
                     PhotoEditView photoEditViewCopy = new PhotoEditView(templateDataManager, photo, parentCanvas, templateType);
                     if (photoEditViewCopy.IsOutOfMemory)
                     {
-                        MessageBoxUtil.ShowAlert(Resources.IDS_A09);
+                        MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A09);
                     }
                     else if (photoEditViewCopy.IsEmpty)
                     {
-                        MessageBoxUtil.ShowAlert(Resources.IDS_A14);
+                        MessageBoxUtil.ShowAlert(Properties.Resources.IDS_A14);
                     }
                     return photoEditViewCopy.IsEmpty ? null : photoEditViewCopy;
                 default:

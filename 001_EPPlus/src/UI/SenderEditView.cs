@@ -179,7 +179,7 @@ namespace EPPlus.UI
             // them.
             this.Width = this._templateSender.ScaledWidth;
             this.Height = this._templateSender.ScaledHeight;
-            this.SetPositionByCenter(this, templateDataManager.Data.sender.center[0], templateDataManager.Data.sender.center[1], this.Width, this.Height);
+            SetPositionByCenter(this, templateDataManager.Data.sender.center[0], templateDataManager.Data.sender.center[1], this.Width, this.Height);
 
             // アイテムのスケーリングで使用する値を設定
             this.MinItemSize = new Size(templateDataManager.Data.sender.size[0] * SENDER_SCALE_MIN, templateDataManager.Data.sender.size[1] * SENDER_SCALE_MIN);
@@ -306,7 +306,7 @@ namespace EPPlus.UI
 
             // The item is repositioned around its stored center, so scaling grows or shrinks it in
             // place.
-            this.SetPositionByCenter(this, this._templateSender.CenterX, this._templateSender.CenterY, this.Width, this.Height);
+            SetPositionByCenter(this, this._templateSender.CenterX, this._templateSender.CenterY, this.Width, this.Height);
 
             this.UpdateTemplateDataScale(EditViewItemBase.ScaleCheckTypes.Down);
         }
@@ -325,7 +325,7 @@ namespace EPPlus.UI
 
             // The item is repositioned around its stored center, so scaling grows or shrinks it in
             // place.
-            this.SetPositionByCenter(this, this._templateSender.CenterX, this._templateSender.CenterY, this.Width, this.Height);
+            SetPositionByCenter(this, this._templateSender.CenterX, this._templateSender.CenterY, this.Width, this.Height);
 
             this.UpdateTemplateDataScale(EditViewItemBase.ScaleCheckTypes.Up);
         }

@@ -1,0 +1,251 @@
+// Test-only stand-ins, temporary until EPPlus.exe builds whole. Mono has no WPF, so the WPF types
+// that App.xaml.cs and AppConfig.cs name are given here in their plainest form, with the EPPlus
+// classes the later issues add (windows, PrintManager, UpdateInfoManager, the address book) and
+// the WPF-bound helpers. Nothing here is under test; the tests run App's argument parsing,
+// AppConfig and CommandLineArgsNotifier, which are compiled from 001_EPPlus/src unchanged.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+
+[assembly: InternalsVisibleTo("Suite.Tests")]
+
+namespace System.Windows
+{
+    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
+    public delegate void ExitEventHandler(object sender, ExitEventArgs e);
+
+    public class StartupEventArgs : EventArgs
+    {
+        public string[] Args { get; set; }
+    }
+
+    public class ExitEventArgs : EventArgs
+    {
+    }
+
+    public class RoutedEventArgs : EventArgs
+    {
+    }
+
+    public class Application
+    {
+        public event StartupEventHandler Startup;
+        public event ExitEventHandler Exit;
+        public event Threading.DispatcherUnhandledExceptionEventHandler DispatcherUnhandledException;
+
+        public Threading.Dispatcher Dispatcher { get; } = new Threading.Dispatcher();
+
+        public void Shutdown()
+        {
+        }
+    }
+}
+
+namespace System.Windows.Threading
+{
+    public delegate void DispatcherUnhandledExceptionEventHandler(object sender, DispatcherUnhandledExceptionEventArgs e);
+
+    public class DispatcherUnhandledExceptionEventArgs : EventArgs
+    {
+        public Exception Exception { get; set; }
+    }
+
+    /// <summary>Drops what it is given: no message loop runs in the tests.</summary>
+    public class Dispatcher
+    {
+        public object BeginInvoke(Delegate method, params object[] args)
+        {
+            return null;
+        }
+    }
+}
+
+namespace System.Windows.Media
+{
+    public struct Color
+    {
+        public byte A { get; set; }
+        public byte R { get; set; }
+        public byte G { get; set; }
+        public byte B { get; set; }
+
+        public static Color FromArgb(byte a, byte r, byte g, byte b)
+        {
+            return new Color { A = a, R = r, G = g, B = b };
+        }
+    }
+
+    public class Brush
+    {
+    }
+
+    public class SolidColorBrush : Brush
+    {
+        public SolidColorBrush(Color color)
+        {
+        }
+    }
+}
+
+// App.xaml.cs names these namespaces in using lines only.
+namespace System.Windows.Documents { internal static class Unused { } }
+namespace System.Windows.Ink { internal static class Unused { } }
+
+namespace Tategaki
+{
+    public class TategakiText
+    {
+        public static IEnumerable<string> AvailableFonts { get { return new string[0]; } }
+    }
+}
+
+namespace EPPlus.Views
+{
+    public class MainWindow
+    {
+        public void Show()
+        {
+        }
+    }
+}
+
+namespace EPPlus.Dialog
+{
+    public class SplashWindow
+    {
+        public int ProgressValue { get; set; }
+
+        public void Show()
+        {
+        }
+
+        public void Close()
+        {
+        }
+    }
+}
+
+namespace EPPlus.Util
+{
+    public static class MessageBoxUtil
+    {
+        public static void ShowError(string message)
+        {
+        }
+
+        public static void ShowAlert(string message)
+        {
+        }
+    }
+
+    public static class ScreenUtil
+    {
+        public static bool CheckScreenSize()
+        {
+            return true;
+        }
+    }
+
+    public static class FontUtil
+    {
+        public static string DefaultFontFamilyNameForEditItem { get { return "Default"; } }
+    }
+}
+
+namespace EPPlus.Data
+{
+    public class PrintManager
+    {
+        public static PrintManager GetInstance()
+        {
+            return new PrintManager();
+        }
+
+        public static bool IsInstalledPrinterDriver(ref bool isExists)
+        {
+            return true;
+        }
+
+        public static bool AllSimpleDriver()
+        {
+            return false;
+        }
+
+        public string PrinterTypeValue { get { return ""; } }
+    }
+
+    public class UpdateInfoManager
+    {
+        public class NetworkDisableException : Exception { }
+        public class ConnectServerException : Exception { }
+        public class FailedDownloadFileException : Exception { }
+        public class ParseJsonException : Exception { }
+        public class UpdateInfoJsonVersionUnmatchException : Exception { }
+
+        public static UpdateInfoManager GetInstance()
+        {
+            return new UpdateInfoManager();
+        }
+
+        public Task UpdateCheck()
+        {
+            return Task.FromResult(0);
+        }
+
+        public Task UpdatePostcodeCheck()
+        {
+            return Task.FromResult(0);
+        }
+    }
+
+    public class AddressDatabase
+    {
+        public void Initialize(bool force)
+        {
+        }
+    }
+
+    public class AddressContext : IDisposable
+    {
+        public static string DATA_SOURCE_PATH = "";
+
+        public static AddressContext Create()
+        {
+            return new AddressContext();
+        }
+
+        public AddressDatabase Database { get; } = new AddressDatabase();
+
+        public object[] Addresses { get; } = new object[0];
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class AddressContext2 : IDisposable
+    {
+        public static string DATA_SOURCE_PATH = "";
+
+        public static AddressContext2 Create()
+        {
+            return new AddressContext2();
+        }
+
+        public AddressDatabase Database { get; } = new AddressDatabase();
+
+        public void AddAddresses(object[] addresses)
+        {
+        }
+
+        public int SaveChanges()
+        {
+            return 0;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
