@@ -50,7 +50,7 @@ namespace EPPlus.Dialog
                     scrollPosRatio = scrollPos / vwp.ExtentHeight;
                 }
 
-                CollectionViewSource.GetDefaultView(listBox.ItemsSource).Refresh();
+                CollectionViewSource.GetDefaultView(listBox.ItemsSource)?.Refresh();
 
                 if (vwp != null && sv != null)
                 {

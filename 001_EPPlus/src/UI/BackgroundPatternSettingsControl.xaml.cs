@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using EPPlus.Data;
+using EPPlus.Dialog;
 using EPPlus.Util;
 using Microsoft.Win32;
 

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace EPPlus.UI
+{
+    /// <summary>
+    /// The text box used by the editor's text fields and dialogs.
+    /// </summary>
+    public class TextBoxEx : TextBox
+    {
+    }
+}
