@@ -1,6 +1,6 @@
 // Test-only stand-ins, temporary until EPPlus.exe builds whole. Mono has no WPF, so the WPF types
 // that App.xaml.cs and AppConfig.cs name are given here in their plainest form, with the EPPlus
-// classes the later issues add (windows, PrintManager, UpdateInfoManager, the address book) and
+// classes the later issues add (windows, PrintManager) and
 // the WPF-bound helpers. Nothing here is under test; the tests run App's argument parsing,
 // AppConfig and CommandLineArgsNotifier, which are compiled from 001_EPPlus/src unchanged.
 using System;
@@ -100,6 +100,19 @@ namespace Tategaki
     }
 }
 
+namespace EPPlus.UI
+{
+    public class CommonProgressDialog
+    {
+        public class ProgressInfo
+        {
+            public ProgressInfo(int value, bool isDeterminate)
+            {
+            }
+        }
+    }
+}
+
 namespace EPPlus.Views
 {
     public class MainWindow
@@ -112,6 +125,15 @@ namespace EPPlus.Views
 
 namespace EPPlus.Dialog
 {
+    /// <summary>The address-book import checks honorifics against this list (as in SendeeEditDialog.xaml.cs).</summary>
+    public class SendeeEditDialog
+    {
+        public static List<string> Honorifics = new List<string>
+        {
+            "", "様", "殿", "御中", "先生", "君", "ちゃん", "くん", "さん", "さま", "宛", "行"
+        };
+    }
+
     public class SplashWindow
     {
         public int ProgressValue { get; set; }
@@ -173,79 +195,5 @@ namespace EPPlus.Data
         }
 
         public string PrinterTypeValue { get { return ""; } }
-    }
-
-    public class UpdateInfoManager
-    {
-        public class NetworkDisableException : Exception { }
-        public class ConnectServerException : Exception { }
-        public class FailedDownloadFileException : Exception { }
-        public class ParseJsonException : Exception { }
-        public class UpdateInfoJsonVersionUnmatchException : Exception { }
-
-        public static UpdateInfoManager GetInstance()
-        {
-            return new UpdateInfoManager();
-        }
-
-        public Task UpdateCheck()
-        {
-            return Task.FromResult(0);
-        }
-
-        public Task UpdatePostcodeCheck()
-        {
-            return Task.FromResult(0);
-        }
-    }
-
-    public class AddressDatabase
-    {
-        public void Initialize(bool force)
-        {
-        }
-    }
-
-    public class AddressContext : IDisposable
-    {
-        public static string DATA_SOURCE_PATH = "";
-
-        public static AddressContext Create()
-        {
-            return new AddressContext();
-        }
-
-        public AddressDatabase Database { get; } = new AddressDatabase();
-
-        public object[] Addresses { get; } = new object[0];
-
-        public void Dispose()
-        {
-        }
-    }
-
-    public class AddressContext2 : IDisposable
-    {
-        public static string DATA_SOURCE_PATH = "";
-
-        public static AddressContext2 Create()
-        {
-            return new AddressContext2();
-        }
-
-        public AddressDatabase Database { get; } = new AddressDatabase();
-
-        public void AddAddresses(object[] addresses)
-        {
-        }
-
-        public int SaveChanges()
-        {
-            return 0;
-        }
-
-        public void Dispose()
-        {
-        }
     }
 }
