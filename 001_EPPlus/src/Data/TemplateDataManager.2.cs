@@ -14,7 +14,7 @@ namespace EPPlus.Data
 {
     public partial class TemplateDataManager : INotifyPropertyChanged
     {
-        public TemplateData Data { get; }
+        public TemplateData Data => _data;
 
         #region Undo
         /// <summary>

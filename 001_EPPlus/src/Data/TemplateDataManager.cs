@@ -720,7 +720,7 @@ namespace EPPlus.Data
 		#endregion Clipart and Photos operation
 
 		// TemplateData中のUI座標はiOS側の画面の左上を原点とした座標を使用している
-		public double ConvertCordinateX(double src, bool toLeftTop, TemplateData td_src = null)
+		public double ConvertCordinateX(double src, bool toLeftTop = false, TemplateData td_src = null)
 		{
 			double result = src;
 
@@ -756,7 +756,7 @@ namespace EPPlus.Data
 			return result;
 		}
 
-		public double ConvertCordinateY(double src, bool toLeftTop, TemplateData td_src = null)
+		public double ConvertCordinateY(double src, bool toLeftTop = false, TemplateData td_src = null)
 		{
 			double result = src;
 
@@ -1429,7 +1429,7 @@ namespace EPPlus.Data
 			return 0;
 		}
 
-		public string AddResourceFile(string srcFilePath, bool changeName)
+		public string AddResourceFile(string srcFilePath, bool changeName = false)
 		{
 			// With the name kept, a file that is already referenced is reused by adding a
 			// reference, and no copy is made.

@@ -110,7 +110,7 @@ namespace EPPlus.Dialog
         {
             customTextView.TemplateMessage = templateMessage;
             // Only WordArt requires text. Every other type leaves OK always enabled.
-            IsWordArt = (templateMessage.type == TemplateMessageType.WordArt) ? true : false;
+            IsWordArt = (templateMessage.type == TemplateMessage.Type.wordart) ? true : false;
         }
 
         private TemplateMessage GetTemplateMessage() 

@@ -63,6 +63,15 @@ namespace EPPlus.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The file could not be saved..
+        /// </summary>
+        internal static string IDS_A02 {
+            get {
+                return ResourceManager.GetString("IDS_A02", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The template could not be loaded..
         /// </summary>
         internal static string IDS_A04 {
@@ -221,6 +230,15 @@ namespace EPPlus.Properties {
         internal static string IDS_APP_TITLE {
             get {
                 return ResourceManager.GetString("IDS_APP_TITLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The changes have not been saved. Discard them?.
+        /// </summary>
+        internal static string IDS_C01 {
+            get {
+                return ResourceManager.GetString("IDS_C01", resourceCulture);
             }
         }
         
