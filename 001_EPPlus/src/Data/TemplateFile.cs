@@ -46,7 +46,7 @@ namespace EPPlus.Data
         /// </summary>
         public IEnumerable<string> TemplateSize { get; }
 
-        public bool IsDownloaded { get; }
+        public bool IsDownloaded { get; set; }
     }
 
     /// <summary>

@@ -359,6 +359,24 @@ namespace EPPlus.Data
         [JsonProperty]
         public TemplateArcInfo arcInfo { get; set; }
 
+        // The text's look, which the text view draws and the text panel edits: font, size and
+        // colour, bold, vertical writing, alignment (TextViewAlignment) and the edge colour (none
+        // without an edge).
+        [JsonProperty]
+        public TemplateFontInfo fontInfo { get; set; }
+
+        [JsonProperty]
+        public bool bold { get; set; }
+
+        [JsonProperty]
+        public bool vertical { get; set; }
+
+        [JsonProperty]
+        public int alignment { get; set; }
+
+        [JsonProperty]
+        public int[] edgeColor { get; set; }
+
         public TemplateMessage()
         {
         }
@@ -390,6 +408,11 @@ namespace EPPlus.Data
             dst.angle = angle;
             dst.scale = scale;
             dst.arcInfo = arcInfo == null ? null : new TemplateArcInfo(arcInfo);
+            dst.fontInfo = fontInfo == null ? null : new TemplateFontInfo(fontInfo);
+            dst.bold = bold;
+            dst.vertical = vertical;
+            dst.alignment = alignment;
+            dst.edgeColor = edgeColor?.ToArray();
         }
     }
 
