@@ -1,7 +1,6 @@
-// Test-only stand-ins, temporary until EPPlus.exe builds whole. Mono has no WPF, so the WPF types
-// that App.xaml.cs and AppConfig.cs name are given here in their plainest form, with the EPPlus
-// classes the later issues add (windows, PrintManager) and
-// the WPF-bound helpers. Nothing here is under test; the tests run App's argument parsing,
+// Test-only stand-ins. Mono has no WPF and cannot load App or AppConfig out of EPPlus.exe, so the
+// WPF types that App.xaml.cs and AppConfig.cs name are given here in their plainest form, with the
+// EPPlus classes they reach that touch WPF (windows, PrintManager) and the WPF-bound helpers. Nothing here is under test; the tests run App's argument parsing,
 // AppConfig and CommandLineArgsNotifier, which are compiled from 001_EPPlus/src unchanged.
 using System;
 using System.Collections.Generic;
