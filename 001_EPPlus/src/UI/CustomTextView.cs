@@ -215,7 +215,7 @@ namespace EPPlus.UI
         private FormattedText CreateText(string text)
         {
             return new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
-                new Typeface(new FontFamily(FontFamily), FontStyles.Normal, FontWeight, FontStretches.Normal),
+                new Typeface(new FontFamily(FontFamily ?? FontUtil.DefaultFontFamilyNameForEditItem), FontStyles.Normal, FontWeight, FontStretches.Normal),
                 FontSizeValue, new SolidColorBrush(SelectedColor));
         }
 

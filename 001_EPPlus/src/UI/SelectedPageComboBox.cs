@@ -19,7 +19,10 @@ namespace EPPlus.UI
                 PagerControl pager = VisualUtil.FindVisualParent<PagerControl>(this);
                 if (!_isUpdating && pager != null && SelectedItem is int)
                 {
-                    pager.CurrentPage = (int)SelectedItem;
+                    // The page changes after this selection has finished, because changing it
+                    // rebuilds this list.
+                    int page = (int)SelectedItem;
+                    Dispatcher.BeginInvoke(new System.Action(() => pager.CurrentPage = page));
                 }
             };
         }

@@ -20,18 +20,29 @@ namespace EPPlus.UI
             get { return StampListBox.SelectedItem as StampFile; }
         }
 
-        private readonly StampCategoryManager _stampCategoryManager = StampCategoryManager.GetInstance();
+        private StampCategoryManager _stampCategoryManager;
         private ObservableCollection<StampCategoryData> _categories;
 
         public StampSettingsControl()
         {
             InitializeComponent();
 
-            StampCategoryView.PushStack("");
-            ShowCategories(_stampCategoryManager.GetRootCategories());
-
             StampCategoryView.CategoryChanged += StampCategoryView_CategoryChanged;
             StampCategoryView.CategoryBacked += StampCategoryView_CategoryBacked;
+            Loaded += StampSettingsControl_Loaded;
+        }
+
+        /// <summary>
+        /// The stamp catalogue is read when the panel is first shown.
+        /// </summary>
+        private void StampSettingsControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_stampCategoryManager == null)
+            {
+                _stampCategoryManager = StampCategoryManager.GetInstance();
+                StampCategoryView.PushStack("");
+                ShowCategories(_stampCategoryManager.GetRootCategories());
+            }
         }
 
         /// <summary>

@@ -130,7 +130,9 @@ namespace EPPlus.UI
             }
 
             Window ownerWindow = GetOwnerWindow();
-            InnerCustomTextView.TemplateMessage = new TemplateMessage(_templateMessage);
+            // The text view draws and edits the working copy itself, so its edits and the view's
+            // moves land in one message.
+            InnerCustomTextView.TemplateMessage = _templateMessage;
             InnerCustomTextView.ScaleX = GetDPIScaleX(ownerWindow, PRINT_DPI);
             InnerCustomTextView.ScaleY = GetDPIScaleY(ownerWindow, PRINT_DPI);
             InnerCustomTextView.ArcRadius = _radius / InnerCustomTextView.ScaleX;
@@ -196,7 +198,6 @@ namespace EPPlus.UI
         /// </summary>
         public void UpdateArcTemplateMessage(bool commit)
         {
-            InnerCustomTextView.TemplateMessage.CopyTo(_templateMessage);
             if (_templateMessage.arcInfo == null)
             {
                 _templateMessage.arcInfo = new TemplateArcInfo { startAngle = CustomTextView.DefaultStartAngle, endAngle = CustomTextView.DefaultEndAngle };
@@ -218,8 +219,9 @@ namespace EPPlus.UI
         /// </summary>
         public void UpdateRectangleTemplateMessage()
         {
-            bool wasArc = IsArcText;
-            InnerCustomTextView.TemplateMessage.CopyTo(_templateMessage);
+            // IsArc still tells how the view was last built; the text view may already have
+            // dropped arcInfo.
+            bool wasArc = IsArc;
             _templateMessage.arcInfo = null;
             if (wasArc)
             {
