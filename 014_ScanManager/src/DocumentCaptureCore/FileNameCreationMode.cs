@@ -24,6 +24,26 @@ namespace DocumentCaptureCore
         /// does not create the file, skip next process.
         /// </summary>
         DontSave = 3,
+
+        /// <summary>
+        /// asks through FileNameRequired when the file exists.
+        /// </summary>
+        Confirm = 4,
+
+        /// <summary>
+        /// same as Counter.
+        /// </summary>
+        Numbering = Counter,
+
+        /// <summary>
+        /// same as Counter.
+        /// </summary>
+        Rename = Counter,
+
+        /// <summary>
+        /// same as DontSave.
+        /// </summary>
+        Cancel = DontSave,
     }
 }
 

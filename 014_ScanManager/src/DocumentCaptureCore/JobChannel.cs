@@ -99,11 +99,12 @@ namespace DocumentCaptureCore
             EventArgs e = EventArgs.Empty;
             switch (requestType)
             {
-                case PushScanRequestType.None:
-                case PushScanRequestType.Allocate:
-                case PushScanRequestType.Scan:
+                case PushScanRequestType.NewScan:
+                case PushScanRequestType.Continue:
+                case PushScanRequestType.Complete:
                 case PushScanRequestType.Cancel:
-                case PushScanRequestType.Exit:
+                case PushScanRequestType.KeepAlive:
+                case PushScanRequestType.EndScan:
                     e = new PushScanEventArgs(requestType, operationTimeOut);
                     break;
                 default:

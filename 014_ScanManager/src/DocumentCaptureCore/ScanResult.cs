@@ -13,6 +13,10 @@ namespace DocumentCaptureCore
         Failure = -1,
         /// <summary>スキャン可能な状態でない(別ドキュメントをスキャン中)</summary>
         Busy = -2,
+        /// <summary>Communication with the scanner failed.</summary>
+        Communication = -3,
+        /// <summary>The scan ended with an unexpected error.</summary>
+        Exception = -4,
         /// <summary> Device is not online.</summary>
         DeviceNotOnline = -5,
     }

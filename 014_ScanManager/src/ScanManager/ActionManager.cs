@@ -21,6 +21,7 @@ namespace ScanManager
 
         private static readonly Guid PrintActionTypeId = new Guid("4BC1135B-AFE0-483f-8B86-1F5DA1314D55");
         private const string ActionFactoryClassName = "Mivolix.Action.ActionFactory";
+        private string actionFactoryClassName = ActionFactoryClassName;
         private readonly List<ActionProject> actions = new List<ActionProject>();
         private SaveFormat[] supportedFileTypes = new SaveFormat[0];
 
@@ -56,6 +57,7 @@ namespace ScanManager
             this.ExtensionUIModule2 = doc.GetValueAsString("Launch_Win", "ExtUIModule2", string.Empty);
             this.ExtensionUIModule3 = doc.GetValueAsString("Launch_Win", "ExtUIModule3", string.Empty);
             this.ExtModule = doc.GetValueAsString("Launch_Win", "ExtActionModule", string.Empty);
+            this.actionFactoryClassName = doc.GetValueAsString("Launch_Win", "ExtActionFactory", ActionFactoryClassName);
             // TypeId is required: a missing or malformed value makes the Guid constructor throw,
             // which aborts the whole store, because the store builds every manager in its
             // constructor.
@@ -263,10 +265,10 @@ namespace ScanManager
             {
                 try
                 {
-                    // The module must expose the fixed factory class name. A failure to load it,
-                    // or a factory of the wrong type, ends in a null return instead of an
-                    // exception.
-                    IActionFactory f = (IActionFactory)ProjectUtility.CreateInstance(this.ExtModule, ActionFactoryClassName);
+                    // The module must expose the factory class named by ExtActionFactory in the
+                    // file, or the default name. A failure to load it, or a factory of the wrong
+                    // type, ends in a null return instead of an exception.
+                    IActionFactory f = (IActionFactory)ProjectUtility.CreateInstance(this.ExtModule, this.actionFactoryClassName);
                     // The settings file must already exist; otherwise null is returned even when
                     // the factory loaded.
                     if ((f != null) && File.Exists(file))

@@ -46,7 +46,7 @@ namespace ScanManager
         /// </summary>
         /// <param name="factorySettingFiles">ini file list.</param>
         /// <param name="modelId">modelId.</param>
-        public ActionStore(String[] factorySettingFiles, int modelId)
+        public ActionStore(String[] factorySettingFiles, int modelId = 0)
         {
             // Building a manager from every configuration file happens here, so a bad file makes
             // the constructor throw.

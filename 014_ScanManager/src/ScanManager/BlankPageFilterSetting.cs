@@ -111,8 +111,8 @@ namespace ScanManager
             else
             {
                 // Version 1 files have no back-side key, so it is turned on whenever detection is
-                // active; with None the current value is kept.
-                if (this.DetectionLevel != BlankPageDetectionLevel.None)
+                // active; with Off the current value is kept.
+                if (this.DetectionLevel != BlankPageDetectionLevel.Off)
                 {
                     this.ApplyBacksideOfDuplex = true;
                 }

@@ -35,7 +35,7 @@ namespace ScanManager
         /// that set none.
         /// </summary>
         private Dictionary<int, Dictionary<Guid, string>> folderNameDict = new Dictionary<int, Dictionary<Guid, string>>();
-        private DocumentCaptureCore.FileNameCreationMode creationMode;
+        private DocumentCaptureCore.FileNameCreationMode creationMode = DocumentCaptureCore.FileNameCreationMode.Confirm;
         private const int MaxSeparationDepth = 2;
 
         public IFileSystem FileSystem { get; set; } = new NetFxFileSystem();

@@ -236,7 +236,7 @@ namespace ScanManager
         /// A value that is specified by the section and key of the ini file
         /// Return defaultValue if relevant value is not found
         /// </returns>
-        public int GetValueAsInt(string sectionName, string valueKey, int defaultValue)
+        public int GetValueAsInt(string sectionName, string valueKey, int defaultValue = 0)
         {
             int defaultResult;
             if (iniData.ContainsKey(sectionName) && iniData[sectionName].ContainsKey(valueKey))

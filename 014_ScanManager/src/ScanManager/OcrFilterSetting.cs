@@ -72,9 +72,9 @@ namespace ScanManager
             this.filter.SetFilterProperty("DetectAllArea_Enabled", this.OcrSettings.DetectAllArea);
             this.filter.SetFilterProperty("TargetArea", this.OcrSettings.TargetArea);
 
-            // The filter takes a number here: Standard maps to 0 and every other font type maps to
+            // The filter takes a number here: OCR-A maps to 0 and every other font type maps to
             // 1.
-            if (this.OcrSettings.FontType == OcrFontType.Standard)
+            if (this.OcrSettings.FontType == OcrFontType.OCRA)
             {
                 this.filter.SetFilterProperty("OcrMode", 0);
             }

@@ -19,7 +19,9 @@ namespace ScanManager
         static string tempPath;
         private static Dictionary<int, int> officeInfoCache = new Dictionary<int, int>();
 
-        private static MessageBoxOptions messageBoxOptions = MessageBoxOptions.None;
+        // Held as the number of a MessageBoxOptions value, so that this class also loads where
+        // WPF is missing (Mono) for the jobs that show no message box.
+        private static int messageBoxOptions = (int)MessageBoxOptions.None;
 
         private static string logDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"mivolix\ScanSmart\");
         private static string logPath = Path.Combine(logDir, @"ScanSmart.log");
@@ -489,16 +491,16 @@ namespace ScanManager
             // left-to-right control leaves any earlier RTL setting in place.
             if (control != null && control.FlowDirection == FlowDirection.RightToLeft)
             {
-                messageBoxOptions = MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading;
+                messageBoxOptions = (int)(MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
             if (System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
             {
-                messageBoxOptions |= MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading;
+                messageBoxOptions |= (int)(MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
         }
         public static MessageBoxOptions GetMessageBoxOptions()
         {
-            return messageBoxOptions;
+            return (MessageBoxOptions)messageBoxOptions;
         }
 
         public static void SetRtlLayout(Control control)

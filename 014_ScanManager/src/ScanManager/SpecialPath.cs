@@ -320,10 +320,10 @@ namespace ScanManager
 
         public static string GetMivolixScan2CoreDir()
         {
-            // With the registry value missing, the base is empty and the result is just "core", a
-            // relative path.
+            // With the registry key or value missing, the base is empty and the result is just
+            // "core", a relative path.
             return Path.Combine(
-                (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\MIVOLIX\\Mivolix Scan 2\\", "BaseModulePath", string.Empty),
+                (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\MIVOLIX\\Mivolix Scan 2\\", "BaseModulePath", string.Empty) ?? string.Empty,
                 "core");
         }
 
