@@ -11,9 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MYOBUtility;
 using ReceiptDB.Model;
-using ScanManagerReceipt.Receipt;
 using ScanManagerReceipt.MYOB;
 
 namespace DralaNia.MYOB
