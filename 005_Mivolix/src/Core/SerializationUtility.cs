@@ -6,6 +6,11 @@ using System.Collections.Generic;
 namespace Mivolix.Core
 {
 	/// <summary>
+	/// 要素が見つかった時に呼ばれるハンドラです。ハンドラは呼ばれた時の xml リーダーを使います。
+	/// </summary>
+	internal delegate void XmlElementFoundEventHandler();
+
+	/// <summary>
 	/// シリアライズ、デシリアライズと関連したユーティリティクラスです。
 	/// </summary>
 	internal static class SerializationUtility
@@ -21,6 +26,16 @@ namespace Mivolix.Core
 			writer.WriteStartElement(name);
 			writer.WriteValue(value);
 			writer.WriteEndElement();
+		}
+
+		/// <summary>
+		/// ブール型の要素を読み込み、リーダーを要素の後ろに進めます。
+		/// </summary>
+		/// <param name="reader">xml リーダー。</param>
+		/// <returns>値。</returns>
+		public static bool ReadBoolean(XmlReader reader)
+		{
+			return reader.ReadElementContentAsBoolean();
 		}
 
 		/// <summary>
@@ -47,7 +62,15 @@ namespace Mivolix.Core
 			{
 				if (elementFounder.ContainsKey(reader.Name))
 				{
-					elementFounder[reader.Name].Invoke();
+					string name = reader.Name;
+					int childDepth = reader.Depth;
+					elementFounder[name].Invoke();
+					// A handler that reads with ReadString stops on its own end tag, or stays on an
+					// empty element: step past it, or the loop would call the handler again.
+					if ((reader.NodeType == XmlNodeType.EndElement || reader.IsEmptyElement) && reader.Depth == childDepth && reader.Name == name)
+					{
+						reader.Read();
+					}
 				}
 				else
 				{

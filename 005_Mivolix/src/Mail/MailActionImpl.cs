@@ -586,7 +586,8 @@ namespace Mivolix.Mail
 
 		public Guid TypeId
 		{
-			get { return new Guid("A1078855-054F-4a4e-897F-2EECB897900E"); }
+			// The mail view's and the factory's type id, under which the host finds this action.
+			get { return new Guid("317607E5-ACE0-4ae9-BEEB-9E92354FE17E"); }
 		}
 
 		public string Name
@@ -632,56 +633,58 @@ namespace Mivolix.Mail
 			Dictionary<string, XmlElementFoundEventHandler> elementHandlers = new Dictionary<string, XmlElementFoundEventHandler>();
 			const int maxRecipients = 1000;
 			int count = maxRecipients;
-			elementHandlers.Add(Constants.XmlElements.File, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.File, () =>
 			{
-				_files.Add(FileInfoImpl.ParseXml(xr));
+				_files.Add(FileInfoImpl.ParseXml(reader));
 			});
-			elementHandlers.Add(Constants.XmlElements.Id, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Id, () =>
 				{
-					Id = new Guid(xr.ReadString());
+					Id = new Guid(reader.ReadString());
 				});
-			elementHandlers.Add(Constants.XmlElements.Name, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Name, () =>
 			{
-				Name = xr.ReadString();
+				Name = reader.ReadString();
 			});
-			elementHandlers.Add(Constants.XmlElements.Subject, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Subject, () =>
 			{
-				Subject = xr.ReadString();
+				Subject = reader.ReadString();
 			});
-			elementHandlers.Add(Constants.XmlElements.Body, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Body, () =>
 			{
-				Body = xr.ReadString();
+				Body = reader.ReadString();
 			});
-			elementHandlers.Add(Constants.XmlElements.MaxTotalFileSize, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.MaxTotalFileSize, () =>
 			{
-				MaxTotalFileSize = int.Parse(xr.ReadString(), System.Globalization.CultureInfo.InvariantCulture);
+				MaxTotalFileSize = int.Parse(reader.ReadString(), System.Globalization.CultureInfo.InvariantCulture);
 			});
-			elementHandlers.Add(Constants.XmlElements.UseFileSizeLimitation, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.UseFileSizeLimitation, () =>
 			{
-				UseFileSizeLimitation = SerializationUtility.ReadBoolean(xr);
+				UseFileSizeLimitation = SerializationUtility.ReadBoolean(reader);
 			});
-			elementHandlers.Add(Constants.XmlElements.UseManualSending, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.UseManualSending, () =>
 			{
-				UseManualSending = SerializationUtility.ReadBoolean(xr);
+				UseManualSending = SerializationUtility.ReadBoolean(reader);
 			});
-			elementHandlers.Add(Constants.XmlElements.Recipients, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Recipients, () =>
 			{
 				// int.Parse throws if the Count attribute is missing or not a number.
-				count = int.Parse(xr.GetAttribute(Constants.XmlElements.Count), System.Globalization.CultureInfo.InvariantCulture);
+				count = int.Parse(reader.GetAttribute(Constants.XmlElements.Count), System.Globalization.CultureInfo.InvariantCulture);
+				// Steps into the element, so that its Recipient children come to the handlers.
+				reader.Read();
 			});
-			elementHandlers.Add(Constants.XmlElements.Recipient, (xr) =>
+			elementHandlers.Add(Constants.XmlElements.Recipient, () =>
 			{
 				count--;
 				if (count >= 0)
 				{
 					ContactInfoImpl ci = new ContactInfoImpl();
-					ci.ReadXml(xr);
+					ci.ReadXml(reader);
 					AddRecipient(ci);
 				}
 				else
 				{
 					var dummy = new ContactInfoImpl();
-					dummy.ReadXml(xr);
+					dummy.ReadXml(reader);
 				}
 
 			});

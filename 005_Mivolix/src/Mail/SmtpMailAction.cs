@@ -130,7 +130,7 @@ namespace Mivolix.Mail
 						FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read);
 						list.Add(stream);
 
-						var attachment = new Attachment(stream, MediaTypeNames.Application.Octet);
+						var attachment = new Attachment(stream, new ContentType(MediaTypeNames.Application.Octet));
 						// Attachment names are always written as Base64 encoded words, in UTF-8
 						// when no culture encoding applies.
 						attachment.ContentDisposition.FileName = EncodeToISO2202JP(Path.GetFileName(file), encoding);

@@ -5,6 +5,13 @@ using System.Xml;
 namespace Mivolix.Action
 {
     /// <summary>
+    /// 要素が見つかった時に呼ばれるイベントハンドラです。
+    /// </summary>
+    /// <param name="reader">要素の開始タグにある XmlReader</param>
+    /// <param name="index">未使用 (0)</param>
+    internal delegate void XmlElementFoundEventHandler(XmlReader reader, int index);
+
+    /// <summary>
     /// シリアライズ処理用のクラスです。
     /// </summary>
     internal static class SerializationUtility
@@ -44,7 +51,15 @@ namespace Mivolix.Action
             {
                 if (elements.ContainsKey(reader.Name))
                 {
-                    elements[reader.Name]();
+                    string name = reader.Name;
+                    int depth = reader.Depth;
+                    elements[name](reader, 0);
+                    // ReadString で読むハンドラは自身の閉じタグ (空要素なら開始タグ) で止まるので、
+                    // ここで読み進めないと同じハンドラが再び呼ばれる
+                    if ((XmlNodeType.EndElement == reader.NodeType || reader.IsEmptyElement) && depth == reader.Depth && reader.Name.Equals(name))
+                    {
+                        reader.Read();
+                    }
                 }
                 else
                 {

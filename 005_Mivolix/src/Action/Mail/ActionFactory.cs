@@ -13,7 +13,7 @@ namespace Mivolix.Action.Mail
 		/// <summary>
 		/// このアクションのモジュールを一位に識別する、タイプIDを保管するメンバ変数です。
 		/// </summary>
-		private readonly Guid _typeId = new Guid("{33C42C53-1A39-4e0b-BCF3-789018EEF526}");
+		private readonly Guid _typeId = new Guid("{317607E5-ACE0-4ae9-BEEB-9E92354FE17E}");
 
 		/// <summary>
 		/// 指定したタイプIDをこのアクションがサポートしているかを調べます。

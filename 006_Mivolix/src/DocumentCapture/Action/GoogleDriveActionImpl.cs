@@ -153,8 +153,8 @@ namespace Mivolix.DocumentCapture.Action
 
         public Guid TypeId
         {
-            // Fixed type id; it must stay unchanged for this action type to be recognised.
-            get { return new Guid("ED413B48-44B8-4196-B6B1-5890BCB57BFB"); }
+            // The factory's and the view's type id, under which the host finds this action.
+            get { return Mivolix.Action.Googledrive.ActionFactory.gdActionGuid; }
         }
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace Mivolix.Mail
+{
+	/// <summary>
+	/// A recipient read back from the settings file.
+	/// </summary>
+	public class ContactInfoImpl : ContactInfo
+	{
+	}
+}
