@@ -109,9 +109,9 @@ namespace Mivolix.DocumentCapture.Action
 
     public bool IsNeedScopeGranted { get; set; }
 
-    public string Subject { get; set; }
+    public string Subject { get; set; } = string.Empty;
 
-    public string Body { get; set; }
+    public string Body { get; set; } = string.Empty;
 
     public bool IsSaveSetting { get; set; }
 
