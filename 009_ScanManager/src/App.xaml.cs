@@ -22,7 +22,6 @@ namespace ScanManager
     using System;
     using System.ComponentModel;
     using System.Threading;
-    using DeviceInfo = DocumentCaptureCore.EATaskInfo.DeviceInfo;
     using Microsoft.Win32;
     using System.Runtime.ExceptionServices;
     using System.Drawing.Imaging;
@@ -245,6 +244,10 @@ namespace ScanManager
                         DocumentCaptureCore.AppGlobalSettings.LoadFromXmlFile();
                         System.Diagnostics.Trace.WriteLine("ScanSmart main Load setting finished");
 
+                        // The loaded settings replace what the first call wrote, so the
+                        // command line is applied again before anything reads them.
+                        GetLauchMode(args);
+
                         DocumentCaptureCore.AppGlobalSettings.Instance.PropertyChanged += GlobalSettings_PropertyChanged;
 
                         // The license state is awaited synchronously so it is known before any
@@ -253,8 +256,6 @@ namespace ScanManager
                         LicenseManager.Instance.UpdateActivateState().Wait();
 
                         LicenseManager.Instance.PropertyChanged += LicenseManager_PropertyChanged;
-
-                        GetLauchMode(args);
                     }
                     catch (Exception)
                     {
@@ -286,7 +287,7 @@ namespace ScanManager
                     {
                         var application = new App()
                         {
-                            StartupUri = new Uri(@"View\BatchScanWindow.xaml", UriKind.Relative)
+                            StartupUri = new Uri(@"BatchScanWindow.xaml", UriKind.Relative)
                         };
                         application.InitializeComponent();
                         application.Run();
@@ -421,25 +422,25 @@ namespace ScanManager
             ScanSmartLaunchMode mode;
             switch (type)
             {
-                case DeviceInfo.PushButtonEventType.ReceiptWithAction:
+                case DeviceInfo.PushButtonEventType.EVENT_NORMAL:
                     mode = ScanSmartLaunchMode.PushScanMode;
                     break;
-                case DeviceInfo.PushButtonEventType.PdfSave:
+                case DeviceInfo.PushButtonEventType.EVENT_PDF:
                     mode = ScanSmartLaunchMode.PDFSaveMode;
                     break;
-                case DeviceInfo.PushButtonEventType.JpegSave:
+                case DeviceInfo.PushButtonEventType.EVENT_JPEG:
                     mode = ScanSmartLaunchMode.JpegSaveMode;
                     break;
-                case DeviceInfo.PushButtonEventType.ReceiptWithoutAction:
+                case DeviceInfo.PushButtonEventType.EVENT_UNKNOWN:
                     mode = ScanSmartLaunchMode.NormalMode;
                     break;
-                case DeviceInfo.PushButtonEventType.ToFolder:
+                case DeviceInfo.PushButtonEventType.EVENT_SAVETOFOLDER:
                     mode = ScanSmartLaunchMode.SaveToFolderMode;
                     break;
-                case DeviceInfo.PushButtonEventType.ToEmail:
+                case DeviceInfo.PushButtonEventType.EVENT_SAVETOMAIL:
                     mode = ScanSmartLaunchMode.SaveToMailMode;
                     break;
-                case DeviceInfo.PushButtonEventType.ToPrint:
+                case DeviceInfo.PushButtonEventType.EVENT_SAVETOPRINT:
                     mode = ScanSmartLaunchMode.SaveToPrintMode;
                     break;
                 default:

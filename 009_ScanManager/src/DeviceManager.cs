@@ -471,8 +471,8 @@ namespace ScanManager
                 proc.StartInfo.Arguments += " /v25";
 
                 
-                // Size is sent only when not Normal, as the enum's integer value in decimal.
-                if (size != DrvDocumentSize.Normal)
+                // Size is sent only when not None, as the enum's integer value in decimal.
+                if (size != DrvDocumentSize.kDrvDocumentSizeNone)
                 {
                     proc.StartInfo.Arguments += " /size:" + Convert.ToInt32(size).ToString("D");
                 }

@@ -39,6 +39,15 @@ namespace ScanManager
         public const int IMAGE_PROCESS_RESULT_MEM_ERROR = 10;
         public const int IMAGE_PROCESS_RESULT_OTHER_ERROR = 11;
 
+        /// <summary>
+        /// The exit codes as callers compare them: below EXEC_SUCCESS_WITH_ADJUST is success.
+        /// </summary>
+        public enum RESULT
+        {
+            EXEC_SUCCESS_WITH_ADJUST = IMAGE_PROCESS_RESULT_DOCUMENT + 1,
+            OUT_OF_MEMORY = IMAGE_PROCESS_RESULT_MEM_ERROR,
+        }
+
         private const string STR_IMAGE_TYPE_AUTO = "AUTO";
         private const string STR_IMAGE_TYPE_PHOTO = "PHOTO";
         private const string STR_IMAGE_TYPE_DOCUMENT = "DOCUMENT";

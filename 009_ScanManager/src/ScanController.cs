@@ -196,7 +196,7 @@ namespace ScanManager {
 							}
 							else
 							{
-								if (projectManager.DevSetting.SelectedSettingType == DeviceSettings.ScanSettingType.TYPE_QUICKSETUP)
+								if (projectManager.DevSetting.SelectedSettingType == DeviceSettings.ScanSettingType.TYPE_CUSTOM)
 								{
 									settings = GetScanProfile(profileId);
 								}
@@ -610,7 +610,7 @@ namespace ScanManager {
 				AppGlobalSettings.Instance.LastSelectedScannerDSName = di.DriverInfo.Name;
 				AppGlobalSettings.Instance.LastSelectedScannerAddress = address;
 				// IOS3.2以前は使わないのに保存しないように対応
-				if (di.IsSupportAccountingApp || App.LaunchMode == App.ScanSmartLaunchMode.FullLaunchMode || App.LaunchMode == App.ScanSmartLaunchMode.PushScanMode)
+				if (di.IsSupportAccountingApp || App.LaunchMode == App.ScanSmartLaunchMode.NormalMode || App.LaunchMode == App.ScanSmartLaunchMode.PushScanMode)
 				{
 					App.WriteLogToFile("AppGlobalSettings.SaveToXmlFile();");
 					AppGlobalSettings.SaveToXmlFile();
@@ -717,11 +717,11 @@ namespace ScanManager {
 		}
 		private bool IsScanSettingTypeCustomCheck()
 		{
-			return (this.projectManager?.DevSetting?.SelectedSettingType ?? DeviceSettings.ScanSettingType.TYPE_RECOMMEND) == DeviceSettings.ScanSettingType.TYPE_QUICKSETUP;
+			return (this.projectManager?.DevSetting?.SelectedSettingType ?? DeviceSettings.ScanSettingType.TYPE_RECOMMEND) == DeviceSettings.ScanSettingType.TYPE_CUSTOM;
 		}
 		private bool IsScaSettingColorAutoCheck()
 		{
-			return (this.projectManager?.DevSetting?.DrvImageType ?? DrvColorType.DrvColorType_Auto) == DrvColorType.DrvColorType_Auto;
+			return (this.projectManager?.DevSetting?.DrvImageType ?? DrvColorType.kDrvColorTypeAuto) == DrvColorType.kDrvColorTypeAuto;
 		}
 		private bool IsBatchScanMode()
 		{
@@ -741,7 +741,7 @@ namespace ScanManager {
 				tempSettingFile = System.IO.Path.GetTempFileName();
 				setting.Save(tempSettingFile);
 				int? documentSize = null;
-				if (projectManager.DevSetting.SelectedDocumentSize != ScanManager.DocumentSize.Auto)
+				if (projectManager.DevSetting.SelectedDocumentSize != DrvDocumentSize.kDrvDocumentSizeAuto)
 				{
 					documentSize = (int)projectManager.DevSetting.SelectedDocumentSize;
 				}
@@ -787,14 +787,14 @@ namespace ScanManager {
 				App.WriteLogToFile("scanContext created {0}", scanContext);
 				App.WriteLogToFile("call DeviceRunner.DoScan ");
 				DocumentCaptureCore.ScanImageResult result = await DocumentCaptureCore.DeviceRunner.DoScan(scanContext);
-				if (result.Code == DocumentCaptureCore.ScanResult.Communication)
+				if (result.Code == DocumentCaptureCore.ScanResult.DeviceNotOnline)
 				{
 					Application.Current.Dispatcher.Invoke(() =>
 					{
 						ShowDeviceSelecter(null, Application.Current.MainWindow, this.projectManager?.Device?.DriverInfo?.Name);
 					});
 				}
-				var rsult = new ScanResponse(result?.Code ?? ScanResult.Exception, result?.Files?.ToList(), result?.PropDict);
+				var rsult = new ScanResponse(result?.Code ?? ScanResult.Failure, result?.Files?.ToList(), result?.PropDict);
 				return rsult;
 			}
 			catch (OperationCanceledException)
@@ -830,7 +830,7 @@ namespace ScanManager {
 				}
 			}
 
-			return new ScanResponse(ScanResult.Exception, new List<string>(), null);
+			return new ScanResponse(ScanResult.Failure, new List<string>(), null);
 		}
 
 		private async Task<ScanResponse> BeginScan(System.Windows.Window window, ScanSetting setting, IntPtr windowHandle, bool? duplexOverride, bool showUI, int? unitOverride)
