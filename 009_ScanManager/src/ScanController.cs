@@ -333,6 +333,7 @@ namespace ScanManager {
 				System.IO.Directory.CreateDirectory(path);
 				this.actionDataStore.Location = path;
 				this.actionDataStore.Load();
+				this.projectManager.ActionDataStore = this.actionDataStore;
 			}
 		}
 		// for USB, null:can't select, xml:OK and save data
