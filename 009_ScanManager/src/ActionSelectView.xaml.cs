@@ -3,7 +3,6 @@ using Mivolix.Imaging;
 using Mivolix.Imaging.Enhance;
 using Mivolix.Imaging.IO;
 using LicenseUpdater;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using imgcrop;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using EPPlus.Util;
 
 /// <summary>
 /// Windowの表示状態
