@@ -1,6 +1,5 @@
 using DocumentCaptureCore;
 using Mivolix.Imaging;
-using Mivolix.Imaging.Enhance;
 using Mivolix.Imaging.IO;
 using LicenseUpdater;
 using System;
@@ -16,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using DocumentCaptureCore.Progress;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using ScanManager.View;
 
@@ -207,8 +205,8 @@ namespace ScanManager
 		{
 			SaveSetting setting = new SaveSetting
 			{
-				Format = SaveFormat.jpeg,
-				TargetFolderIndex = TargetFolderIndex.User,
+				Format = SaveFormat.JPEG,
+				TargetFolderIndex = TargetFolderIndex.Custom,
 				TargetFolder = Path.Combine(Path.GetTempPath(), @"MIVOLIX\ScannedReceipt", Path.GetRandomFileName()),
 				FileNamingScheme = new FileNamingScheme()
 			};

@@ -1,4 +1,3 @@
-using SmartActionLib;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows.Controls;
-using Mivolix.ScanSmart.ActionSetting;
 using DocumentCaptureCore; 
 
 namespace ScanManager

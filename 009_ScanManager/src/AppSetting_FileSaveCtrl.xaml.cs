@@ -140,7 +140,7 @@ namespace ScanManager
           FileEncodeManager.SyncFromUI(SaveSetting, encoderUI);
           SaveSetting.Save(ApplicationUtility.GetSaveSettingPath());
           //apply the same setting to multipage TIFF
-          SaveSetting.Format = SaveFormat.MTIFF;
+          SaveSetting.Format = SaveFormat.MultiTiff;
           // Reads the same dialog values a second time under the multipage format, so Format is
           // left at MTIFF after this handler.
           FileEncodeManager.SyncFromUI(SaveSetting, encoderUI);

@@ -255,9 +255,9 @@ namespace ScanManager {
             switch(format) {
                 case SaveFormat.TIFF:
                 case SaveFormat.PDF:
-                case SaveFormat.PDF_Text:
-                case SaveFormat.PDF_Image:
-                case SaveFormat.RTF_Text:
+                case SaveFormat.SPDF:
+                case SaveFormat.MultiTiff:
+                case SaveFormat.DOCX:
                     return true;
             }
             return false;
@@ -418,13 +418,13 @@ namespace ScanManager {
 
             if(value is EnumInfo) {
                 var info = (EnumInfo)value;
-                if(info.Value == (int)SaveFormat.TIFF || info.Value == (int)SaveFormat.TIFF_MultiPage) {
+                if(info.Value == (int)SaveFormat.TIFF || info.Value == (int)SaveFormat.MultiTiff) {
                     return "tif";
                 }
                 if(info.Value == (int)SaveFormat.JPEG) {
                     return "jpg";
                 }
-                if(info.Value == (int)SaveFormat.SearchablePDF) {
+                if(info.Value == (int)SaveFormat.SPDF) {
                     return "pdf";
                 }
                 // Formats without a special case use their lowercased enum name.
@@ -433,9 +433,9 @@ namespace ScanManager {
 
             if(value is SaveFormat) {
                 var format = (SaveFormat)value;
-                if(format == SaveFormat.SearchablePDF) { return "pdf"; }
+                if(format == SaveFormat.SPDF) { return "pdf"; }
                 if(format == SaveFormat.JPEG) { return "jpg"; }
-                if(format == SaveFormat.TIFF || format == SaveFormat.TIFF_MultiPage) { return "tif"; }
+                if(format == SaveFormat.TIFF || format == SaveFormat.MultiTiff) { return "tif"; }
                 return PropertyFormatter.GetString(format).ToLowerInvariant();
             }
 

@@ -124,12 +124,12 @@ namespace ScanManager
             // to the desktop.
             if (App.LaunchMode == App.ScanSmartLaunchMode.JpegSaveMode)
             {
-                saveSetting.Format = SaveFormat.Jpeg;
-                saveSetting.TargetFolderIndex = TargetFolderIndex.CurrentProject; // 保存先指定の設定
+                saveSetting.Format = SaveFormat.JPEG;
+                saveSetting.TargetFolderIndex = TargetFolderIndex.Pictures; // 保存先指定の設定
             }
             else
             {
-                saveSetting.Format = SaveFormat.Pdf; // 常にPDF
+                saveSetting.Format = SaveFormat.PDF; // 常にPDF
                 saveSetting.TargetFolderIndex = TargetFolderIndex.Desktop;
             }
             // 保存コントローラ

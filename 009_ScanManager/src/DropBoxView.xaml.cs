@@ -1,6 +1,3 @@
-using Action.Dropbox;
-using Action.Dropbox.Setting;
-using DropboxAction;
 using DropboxActionUI2;
 using Mivolix.DropboxAction2;
 using System;

@@ -1,4 +1,3 @@
-using DocumentAction;
 using System.Windows;
 
 namespace ScanManager

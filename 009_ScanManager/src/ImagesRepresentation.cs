@@ -57,6 +57,8 @@ namespace ScanManager
                 Database.SetImageProperty(index, ImageDatabase.KEY_ENHANCE_INFO, info ?? new ImageEnhancedInfo { ModelId = ModelId });
                 Database.SetImageProperty(index, ImageDatabase.KEY_UNITTYPE_ADF, IsADF);
                 Database.SetImageProperty(index, ImageDatabase.KEY_ROTATION_ANGLE, Rotation.Rotate0);
+                // Each page added here is a sheet of its own.
+                Database.SetImageProperty(index, "PaperIndex", index);
             }
             if (IsScanning)
             {

@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 
-using ActionBase;
 
 namespace ScanManager
 {
@@ -138,21 +137,21 @@ namespace ScanManager
             switch (mode)
             {
                 case OCRMode.ocrExcel:
-                    savefomarts = new SaveFormat[] { SaveFormat.Excel };
+                    savefomarts = new SaveFormat[] { SaveFormat.XLSX };
                     ViewModel.SaveButtonString = Properties.Resources.SAVE_EXCEL_BUTTON;
                     viewModel.ActionTitle = Properties.Resources.SAVE_EXCEL_TITLE;
                     viewModel.ActionDescription = Properties.Resources.SAVE_EXCEL_DESC;
                     ViewModel.ActionIconImagePath = new Uri("/Resources/icn_transfer_la_xlsx.png", UriKind.Relative);
                     break;
                 case OCRMode.ocrWord:
-                    savefomarts = new SaveFormat[] { SaveFormat.Word };
+                    savefomarts = new SaveFormat[] { SaveFormat.DOCX };
                     ViewModel.SaveButtonString = Properties.Resources.SAVE_WORD_BUTTON;
                     viewModel.ActionTitle = Properties.Resources.SAVE_WORD_TITLE;
                     viewModel.ActionDescription = Properties.Resources.SAVE_WORD_DESC;
                     ViewModel.ActionIconImagePath = new Uri("/Resources/icn_transfer_la_docx.png", UriKind.Relative);
                     break;
                 case OCRMode.ocrPowerPoint:
-                    savefomarts = new SaveFormat[] { SaveFormat.PowerPoint };
+                    savefomarts = new SaveFormat[] { SaveFormat.PPTX };
                     ViewModel.SaveButtonString = Properties.Resources.SAVE_POWERPOINT_BUTTON;
                     viewModel.ActionTitle = Properties.Resources.SAVE_POWERPOINT_TITLE;
                     viewModel.ActionDescription = Properties.Resources.SAVE_POWERPOINT_DESC;
@@ -202,10 +201,10 @@ namespace ScanManager
             }
             // Only the OCR output formats get a language list; the codes are joined with a
             // trailing comma, for example "en,fr,".
-            if ((SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.SearchablePDF
-                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.Word
-                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.PowerPoint
-                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.Excel
+            if ((SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.SPDF
+                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.DOCX
+                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.PPTX
+                || (SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.XLSX
                 )
             {
                 StringBuilder newFile = new StringBuilder();
@@ -218,7 +217,7 @@ namespace ScanManager
                 // Searchable PDF is stored as plain PDF with a search-text flag; the language
                 // setting below is still keyed by the originally chosen format value, because it
                 // reads SaveFormat.Value rather than SaveSettings.Format.
-                if ((SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.SearchablePDF)
+                if ((SaveFormat)ViewModel.saveSettingsViewModel.SaveFormat.Value == SaveFormat.SPDF)
                 {
                     ViewModel.saveSettingsViewModel.SaveSettings.Format = SaveFormat.PDF;
                     ViewModel.saveSettingsViewModel.SaveSettings.FileFormatSettings.SetData(SaveFormat.PDF, "HasSearchText", "True");

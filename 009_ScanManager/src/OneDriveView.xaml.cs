@@ -1,7 +1,4 @@
-using Action.OneDrive;
-using Action.OneDrive.Setting;
 using Mivolix.OneDriveAction2;
-using OneDriveAction;
 using OneDriveActionUI3;
 using System;
 using System.Windows;

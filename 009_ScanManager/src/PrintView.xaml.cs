@@ -30,7 +30,7 @@ namespace ScanManager
             var s = new SaveSetting
             {
                 Format = SaveFormat.BMP,
-                TargetFolderIndex = TargetFolderIndex.Temporary,
+                TargetFolderIndex = TargetFolderIndex.Custom,
                 TargetFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"MIVOLIX\PrintDocument", System.IO.Path.GetRandomFileName()),
                 FileNamingScheme = new FileNamingScheme()
             };

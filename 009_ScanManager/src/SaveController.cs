@@ -309,7 +309,7 @@ namespace ScanManager
             // Output is split into one file per page when the format cannot hold several pages,
             // when PNG "CreateAll" is false, or when job separation is on.
             bool separate = !ApplicationUtility.IsMultiPage(SaveSettings.Format);
-            if (SaveSettings.Format == SaveFormat.Png && bool.TryParse(SaveSettings.FileFormatSettings.GetData(SaveFormat.Png, "CreateAll", "true"), out bool value))
+            if (SaveSettings.Format == SaveFormat.PNG && bool.TryParse(SaveSettings.FileFormatSettings.GetData(SaveFormat.PNG, "CreateAll", "true"), out bool value))
             {
                 separate |= (value == false);
             }
@@ -735,7 +735,7 @@ namespace ScanManager
                 // The storage tree already defines one file per entry, so PNG is forced to write
                 // every page, and job separation is switched off so the encoders do not split the
                 // files again.
-                SaveSettings.FileFormatSettings.SetData(SaveFormat.Png, "CreateAll", "true");
+                SaveSettings.FileFormatSettings.SetData(SaveFormat.PNG, "CreateAll", "true");
                 List<FileEncodeManager> pendingForEncode = new List<FileEncodeManager>();
                 var useJobSeparation = this.SaveSettings.JobSeparationSettings.UseJobSeparation;
                 this.SaveSettings.JobSeparationSettings.UseJobSeparation = false;

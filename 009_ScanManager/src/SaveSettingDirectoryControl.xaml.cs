@@ -1,7 +1,5 @@
-using MivolixCommon.IOUtils;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using ScanManager.Properties;
-using ScanSmart;
 using System;
 using System.Security;
 using System.Windows;

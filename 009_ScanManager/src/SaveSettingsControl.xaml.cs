@@ -65,9 +65,9 @@ namespace ScanManager
                 return;
             }
 
-            ViewModel.SaveFormat = fileTypeCombo.SelectedItem as EnumInfoWithIconPath;
+            ViewModel.SaveFormat = (EnumInfoWithIconPath)fileTypeCombo.SelectedItem;
 
-            if (ViewModel.SaveFormat.Value == (int)SaveFormat.PDF_SEARCHABLE)
+            if (ViewModel.SaveFormat.Value == (int)SaveFormat.SPDF)
             {
                 // Searchable PDF needs an OCR engine. If neither the built-in engine nor the OCR
                 // component is present and the user declines the download, the selection falls

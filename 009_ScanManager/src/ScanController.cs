@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Interop;
 
-using ActionIF;
 
 using DocumentCaptureCore;
 using Microsoft.Win32;
@@ -788,14 +787,14 @@ namespace ScanManager {
 				App.WriteLogToFile("scanContext created {0}", scanContext);
 				App.WriteLogToFile("call DeviceRunner.DoScan ");
 				DocumentCaptureCore.ScanImageResult result = await DocumentCaptureCore.DeviceRunner.DoScan(scanContext);
-				if (result.Code == DocumentCaptureCore.ScanResult.DeviceNotOnline)
+				if (result.Code == DocumentCaptureCore.ScanResult.Communication)
 				{
 					Application.Current.Dispatcher.Invoke(() =>
 					{
 						ShowDeviceSelecter(null, Application.Current.MainWindow, this.projectManager?.Device?.DriverInfo?.Name);
 					});
 				}
-				var rsult = new ScanResponse(result?.Code ?? ScanResult.Failure, result?.Files?.ToList(), result?.PropDict);
+				var rsult = new ScanResponse(result?.Code ?? ScanResult.Exception, result?.Files?.ToList(), result?.PropDict);
 				return rsult;
 			}
 			catch (OperationCanceledException)
@@ -831,7 +830,7 @@ namespace ScanManager {
 				}
 			}
 
-			return new ScanResponse(ScanResult.Failure, new List<string>(), null);
+			return new ScanResponse(ScanResult.Exception, new List<string>(), null);
 		}
 
 		private async Task<ScanResponse> BeginScan(System.Windows.Window window, ScanSetting setting, IntPtr windowHandle, bool? duplexOverride, bool showUI, int? unitOverride)

@@ -222,7 +222,7 @@ namespace ScanManager
         {
             ActionStore store = projectManager.ActionDataStore;
             IImageDatabase database = imageDatabase;
-            Device device = projectManager.Device;
+            DeviceInfo device = projectManager.Device;
             // Reset up front, so no earlier value remains after this call.
             ExecutedActionId = Guid.Empty;
 
@@ -352,7 +352,7 @@ namespace ScanManager
 
             if (!createLocalCopy)
             {
-                tempSetting.TargetFolderIndex = TargetFolderIndex.Type3;
+                tempSetting.TargetFolderIndex = TargetFolderIndex.Custom;
                 tempSetting.TargetFolder = GetTempFolder();
             }
 

@@ -142,7 +142,7 @@ namespace ScanManager
                     catch(System.ArgumentException)
                     { }
                     break;
-                case TargetFolderIndex.MyDocuments:
+                case TargetFolderIndex.Documents:
                     return Path.GetFileName(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                 default:
                     return Path.GetFileName(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures));
@@ -161,7 +161,7 @@ namespace ScanManager
                 case SaveFormat.BMP:
                     return "BMP";
                     
-                case SaveFormat.MultiTIFF:
+                case SaveFormat.MultiTiff:
                     return "Multi-TIFF";
 
                 case SaveFormat.JPEG:
@@ -182,7 +182,7 @@ namespace ScanManager
                 case SaveFormat.PPTX:
                     return "PPTX";
 
-                case SaveFormat.SearchablePDF:
+                case SaveFormat.SPDF:
                     return ScanManager.Properties.Resources.Text_Format_SearchablePDF;
 
                 case SaveFormat.PDF:
@@ -202,7 +202,7 @@ namespace ScanManager
                 case SaveFormat.BMP:
                     return "..\\Resources\\icn_transfer_bmp.png";
 
-                case SaveFormat.MultiTIFF:
+                case SaveFormat.MultiTiff:
                     return "..\\Resources\\icn_transfer_mtiff.png";
 
                 case SaveFormat.JPEG:
@@ -223,7 +223,7 @@ namespace ScanManager
                 case SaveFormat.PPTX:
                     return "..\\Resources\\pptx.png";
 
-                case SaveFormat.SearchablePDF:
+                case SaveFormat.SPDF:
                     return "..\\Resources\\icn_transfer_spdf.png";
 
                 case SaveFormat.PDF:

@@ -1,4 +1,3 @@
-using ScanManager.Model;
 using ScanManager.Properties;
 using System;
 using System.Diagnostics;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Mivolix.Imaging.IO;
-using ScanManager.ImageCnv;
 using System.Collections.ObjectModel;
 using ScanManager.Properties;
 using Mivolix.Imaging;
@@ -152,7 +151,7 @@ namespace ScanManager.StorageModel
                     case SaveFormat.JPEG:
                         image.UriSource = new Uri("pack://application:,,,/Resources/JPEG.png");
                         break;
-                    case SaveFormat.MultiTIFF:
+                    case SaveFormat.MultiTiff:
                         image.UriSource = new Uri("pack://application:,,,/Resources/MultiTIFF.png");
                         break;
                     case SaveFormat.PDF:

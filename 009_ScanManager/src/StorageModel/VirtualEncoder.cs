@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using Mivolix.Imaging.IO;
-using ScanManager.ImageCnv;
 
 namespace ScanManager.StorageModel
 {

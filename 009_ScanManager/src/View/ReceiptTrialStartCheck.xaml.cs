@@ -2,7 +2,6 @@ using System.Windows;
 using System;
 using System.Collections.Generic;
 using DocumentCaptureCore;
-using ScanManager.ImageCnv;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 

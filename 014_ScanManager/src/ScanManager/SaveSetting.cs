@@ -98,6 +98,9 @@ namespace ScanManager
                 case TargetFolderIndex.Pictures:
                     path = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
                     break;
+                case TargetFolderIndex.Desktop:
+                    path = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                    break;
                 default:
                     path = TargetFolder.Trim();
                     break;

@@ -12,6 +12,9 @@ namespace ScanManager
         Pictures = 1,
 
         /// <summary>Custom folder</summary>
-        Custom = 2
+        Custom = 2,
+
+        /// <summary>Desktop folder</summary>
+        Desktop = 3
     }
 }
