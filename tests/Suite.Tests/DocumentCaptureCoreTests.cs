@@ -237,7 +237,7 @@ namespace Suite.Tests
                 var store = new ActionStore(Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"));
 
                 var buttons = store.Item.Where(am => am.TypeId != Guid.Empty && am.IsOnetimeActionSupported).OrderBy(am => am.DisplayOrder).ToList();
-                Assert.Equal(11, buttons.Count);
+                Assert.Equal(13, buttons.Count);
                 Assert.Equal("Save", buttons[0].Name);
                 Assert.Equal(PrintTypeId, buttons.Last().TypeId);
                 var print = store.GetActionManager(PrintTypeId);
