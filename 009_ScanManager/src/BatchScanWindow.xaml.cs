@@ -120,7 +120,7 @@ namespace ScanManager
             // 保存の設定作成
             SaveSetting saveSetting = ActionViewModelBase.CreateSaveSetting(
                 ctrl.ProjectManager?.DevCap?.IsSupportPhotoMode == false);
-            // JPEG mode saves into the current project folder. Every other launch mode saves PDF
+            // JPEG mode saves into the Pictures folder. Every other launch mode saves PDF
             // to the desktop.
             if (App.LaunchMode == App.ScanSmartLaunchMode.JpegSaveMode)
             {
