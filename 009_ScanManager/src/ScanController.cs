@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Interop;
 
-using ActionIF;
 
 using DocumentCaptureCore;
 using Microsoft.Win32;
@@ -196,7 +195,7 @@ namespace ScanManager {
 							}
 							else
 							{
-								if (projectManager.DevSetting.SelectedSettingType == DeviceSettings.ScanSettingType.TYPE_QUICKSETUP)
+								if (projectManager.DevSetting.SelectedSettingType == DeviceSettings.ScanSettingType.TYPE_CUSTOM)
 								{
 									settings = GetScanProfile(profileId);
 								}
@@ -333,6 +332,7 @@ namespace ScanManager {
 				System.IO.Directory.CreateDirectory(path);
 				this.actionDataStore.Location = path;
 				this.actionDataStore.Load();
+				this.projectManager.ActionDataStore = this.actionDataStore;
 			}
 		}
 		// for USB, null:can't select, xml:OK and save data
@@ -610,7 +610,7 @@ namespace ScanManager {
 				AppGlobalSettings.Instance.LastSelectedScannerDSName = di.DriverInfo.Name;
 				AppGlobalSettings.Instance.LastSelectedScannerAddress = address;
 				// IOS3.2以前は使わないのに保存しないように対応
-				if (di.IsSupportAccountingApp || App.LaunchMode == App.ScanSmartLaunchMode.FullLaunchMode || App.LaunchMode == App.ScanSmartLaunchMode.PushScanMode)
+				if (di.IsSupportAccountingApp || App.LaunchMode == App.ScanSmartLaunchMode.NormalMode || App.LaunchMode == App.ScanSmartLaunchMode.PushScanMode)
 				{
 					App.WriteLogToFile("AppGlobalSettings.SaveToXmlFile();");
 					AppGlobalSettings.SaveToXmlFile();
@@ -717,11 +717,11 @@ namespace ScanManager {
 		}
 		private bool IsScanSettingTypeCustomCheck()
 		{
-			return (this.projectManager?.DevSetting?.SelectedSettingType ?? DeviceSettings.ScanSettingType.TYPE_RECOMMEND) == DeviceSettings.ScanSettingType.TYPE_QUICKSETUP;
+			return (this.projectManager?.DevSetting?.SelectedSettingType ?? DeviceSettings.ScanSettingType.TYPE_RECOMMEND) == DeviceSettings.ScanSettingType.TYPE_CUSTOM;
 		}
 		private bool IsScaSettingColorAutoCheck()
 		{
-			return (this.projectManager?.DevSetting?.DrvImageType ?? DrvColorType.DrvColorType_Auto) == DrvColorType.DrvColorType_Auto;
+			return (this.projectManager?.DevSetting?.DrvImageType ?? DrvColorType.kDrvColorTypeAuto) == DrvColorType.kDrvColorTypeAuto;
 		}
 		private bool IsBatchScanMode()
 		{
@@ -741,7 +741,7 @@ namespace ScanManager {
 				tempSettingFile = System.IO.Path.GetTempFileName();
 				setting.Save(tempSettingFile);
 				int? documentSize = null;
-				if (projectManager.DevSetting.SelectedDocumentSize != ScanManager.DocumentSize.Auto)
+				if (projectManager.DevSetting.SelectedDocumentSize != DrvDocumentSize.kDrvDocumentSizeAuto)
 				{
 					documentSize = (int)projectManager.DevSetting.SelectedDocumentSize;
 				}
