@@ -281,7 +281,7 @@ namespace Suite.Tests
         private static string UpdateInfoJson(int version, int revision)
         {
             return "{\"version\":" + version + ",\"groups\":[{\"name\":\"G1\",\"categories\":[{\"id\":\"C1\",\"name\":\"New Year\",\"revision\":" + revision
-                + ",\"size\":2097152,\"files\":[\"templates/categories.json\"]}]}]}";
+                + ",\"size\":2097152,\"files\":[\"templates/_info.json\"]}]}]}";
         }
 
         [Fact]
@@ -290,7 +290,7 @@ namespace Suite.Tests
             using (var server = new UpdateServer())
             {
                 server.Put("/updateinfo/UpdateInfo.json", UpdateInfoJson(1, 2));
-                server.Put("/updateinfo/G1/templates/categories.json", "{\"categories\":[]}");
+                server.Put("/updateinfo/G1/templates/_info.json", "{\"categories\":[]}");
                 server.Put("/updateinfo/UpdatePostcode.json", "{\"version\":1,\"revision\":1,\"size\":10}");
                 server.Put("/updateinfo/PostcodeList.csv", "1000001,東京都,千代田区,千代田");
                 server.Put("/download/G1/templates/C1/T1.etdx", "template");
@@ -309,7 +309,7 @@ namespace Suite.Tests
                 manager.RefreshUpdatePostcodeJson();
 
                 var groupDir = Path.Combine(manager.LocalBaseDir, "G1");
-                Assert.Equal("{\"categories\":[]}", File.ReadAllText(Path.Combine(groupDir, "templates", "categories.json")));
+                Assert.Equal("{\"categories\":[]}", File.ReadAllText(Path.Combine(groupDir, "templates", "_info.json")));
                 Assert.True(File.Exists(Path.Combine(manager.TemplatesBaseDir, "PostcodeList.csv")));
                 Assert.True(manager.GetExtTemplateDirPathInfo()[groupDir]);
 

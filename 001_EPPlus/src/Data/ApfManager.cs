@@ -11,7 +11,7 @@ namespace EPPlus.Data
         /// <summary>補正モードの値（テンプレートの apfInfo.mode と比べる）</summary>
         public static class ApfModeValue
         {
-            public const TemplateApfInfo.ModeEnum MODE_OFF = default(TemplateApfInfo.ModeEnum);
+            public const TemplateApfInfo.ModeEnum MODE_OFF = TemplateApfInfo.ModeEnum.off;
         }
 
         private readonly string _filePath;
