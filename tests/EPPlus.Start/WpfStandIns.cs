@@ -128,7 +128,7 @@ namespace EPPlus.Dialog
 
 namespace EPPlus.Util
 {
-    public static class MessageBoxUtil
+    public static partial class MessageBoxUtil
     {
         public static void ShowError(string message)
         {
@@ -155,7 +155,7 @@ namespace EPPlus.Util
 
 namespace EPPlus.Data
 {
-    public class PrintManager
+    public partial class PrintManager
     {
         public static PrintManager GetInstance()
         {
@@ -175,7 +175,7 @@ namespace EPPlus.Data
         public string PrinterTypeValue { get { return ""; } }
     }
 
-    public class UpdateInfoManager
+    public partial class UpdateInfoManager
     {
         public class NetworkDisableException : Exception { }
         public class ConnectServerException : Exception { }

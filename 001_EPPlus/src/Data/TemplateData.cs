@@ -53,7 +53,8 @@ namespace EPPlus.Data
     /// </summary>
     /// <remarks>
     /// size and topleft are the layout area in print coordinates. Item centres are relative to the
-    /// centre of the paper (see TemplateDataManager.ConvertCordinateX).
+    /// centre of the paper (see TemplateDataManager.ConvertCordinateX). The item lists are never
+    /// null unless the file says so: the layout code walks them unchecked.
     /// </remarks>
     [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
     public class TemplateData
@@ -84,19 +85,19 @@ namespace EPPlus.Data
         public TemplateBackgndData backgroundData { get; set; }
 
         [JsonProperty]
-        public List<TemplatePhoto> photos { get; set; }
+        public List<TemplatePhoto> photos { get; set; } = new List<TemplatePhoto>();
 
         [JsonProperty]
-        public List<TemplateImageFrame> imageFrames { get; set; }
+        public List<TemplateImageFrame> imageFrames { get; set; } = new List<TemplateImageFrame>();
 
         [JsonProperty]
-        public List<TemplateMessage> messages { get; set; }
+        public List<TemplateMessage> messages { get; set; } = new List<TemplateMessage>();
 
         [JsonProperty]
-        public List<TemplateClipart> cliparts { get; set; }
+        public List<TemplateClipart> cliparts { get; set; } = new List<TemplateClipart>();
 
         [JsonProperty]
-        public List<TemplatePhotoDetails> photoDetails { get; set; }
+        public List<TemplatePhotoDetails> photoDetails { get; set; } = new List<TemplatePhotoDetails>();
 
         [JsonProperty]
         public TemplateSender sender { get; set; }

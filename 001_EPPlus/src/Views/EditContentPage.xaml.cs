@@ -2113,7 +2113,7 @@ namespace EPPlus.Views
                         // ページを削除する
                         int currentPage = ProjectManager.GetInstance().RemovePage(CurrentPage);
                         PageCount = currentPage;
-                        MoveContentPage(currentPage, true);
+                        MoveContentPage(CurrentPage, true);
                     }
                 }
 
