@@ -1,9 +1,7 @@
 using DocumentCaptureCore;
 using Mivolix.Imaging;
-using Mivolix.Imaging.Enhance;
 using Mivolix.Imaging.IO;
 using LicenseUpdater;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using DocumentCaptureCore.Progress;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using ScanManager.View;
 
@@ -208,8 +205,8 @@ namespace ScanManager
 		{
 			SaveSetting setting = new SaveSetting
 			{
-				Format = SaveFormat.jpeg,
-				TargetFolderIndex = TargetFolderIndex.User,
+				Format = SaveFormat.JPEG,
+				TargetFolderIndex = TargetFolderIndex.Custom,
 				TargetFolder = Path.Combine(Path.GetTempPath(), @"MIVOLIX\ScannedReceipt", Path.GetRandomFileName()),
 				FileNamingScheme = new FileNamingScheme()
 			};

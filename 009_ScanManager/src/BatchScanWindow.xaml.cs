@@ -120,16 +120,16 @@ namespace ScanManager
             // 保存の設定作成
             SaveSetting saveSetting = ActionViewModelBase.CreateSaveSetting(
                 ctrl.ProjectManager?.DevCap?.IsSupportPhotoMode == false);
-            // JPEG mode saves into the current project folder. Every other launch mode saves PDF
+            // JPEG mode saves into the Pictures folder. Every other launch mode saves PDF
             // to the desktop.
             if (App.LaunchMode == App.ScanSmartLaunchMode.JpegSaveMode)
             {
-                saveSetting.Format = SaveFormat.Jpeg;
-                saveSetting.TargetFolderIndex = TargetFolderIndex.CurrentProject; // 保存先指定の設定
+                saveSetting.Format = SaveFormat.JPEG;
+                saveSetting.TargetFolderIndex = TargetFolderIndex.Pictures; // 保存先指定の設定
             }
             else
             {
-                saveSetting.Format = SaveFormat.Pdf; // 常にPDF
+                saveSetting.Format = SaveFormat.PDF; // 常にPDF
                 saveSetting.TargetFolderIndex = TargetFolderIndex.Desktop;
             }
             // 保存コントローラ

@@ -149,7 +149,7 @@ namespace EPPlus.Dialog
 
 namespace EPPlus.Util
 {
-    public static class MessageBoxUtil
+    public static partial class MessageBoxUtil
     {
         public static void ShowError(string message)
         {
@@ -176,7 +176,7 @@ namespace EPPlus.Util
 
 namespace EPPlus.Data
 {
-    public class PrintManager
+    public partial class PrintManager
     {
         public static PrintManager GetInstance()
         {
