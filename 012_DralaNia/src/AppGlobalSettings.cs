@@ -52,11 +52,11 @@ namespace DralaNia
             switch (System.Globalization.CultureInfo.CurrentCulture.LCID)
             {
                 case 3084:  // CA_French
-                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.FrenchCanada;
+                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.CanadianFrench;
                 case 3081:  // AU
-                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.EnglishAustralia;
+                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.AustraliaEnglish;
                 case 4105:  // CA
-                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.EnglishCanada;
+                    return Mivolix.OCR.Accounting.AccountingOcrLanguage.CanadianEnglish;
                 default:
                     return Mivolix.OCR.Accounting.AccountingOcrLanguage.English;
             }

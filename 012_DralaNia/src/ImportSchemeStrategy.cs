@@ -1,8 +1,5 @@
 using Mivolix.Action;
 using Mivolix.OCR.Accounting;
-using GAnalyticsUtil;
-using OCRMgr;
-using QBController;
 using ReceiptDB;
 using ReceiptDB.Model;
 using DralaNia.ViewModel;
@@ -446,13 +443,13 @@ namespace DralaNia
                         // language not listed is reported as US English.
                         switch (AppGlobalSettings.Instance.OCRLanguage)
                         {
-                            case AccountingOcrLanguage.British:
+                            case AccountingOcrLanguage.CanadianEnglish:
                                 strOcrLanguage = GALabel.OCR_LANGUAGE_EN_CA;
                                 break;
-                            case AccountingOcrLanguage.French:
+                            case AccountingOcrLanguage.CanadianFrench:
                                 strOcrLanguage = GALabel.OCR_LANGUAGE_FR_CA;
                                 break;
-                            case AccountingOcrLanguage.Australian:
+                            case AccountingOcrLanguage.AustraliaEnglish:
                                 strOcrLanguage = GALabel.OCR_LANGUAGE_EN_AU;
                                 break;
                             default:

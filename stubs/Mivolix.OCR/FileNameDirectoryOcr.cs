@@ -66,6 +66,11 @@ namespace Mivolix.OCR.Parameter
         TurnLeft90,
         TurnLeft180,
         TurnLeft270,
+        // The same turns under the names the receipt manager (012) uses.
+        None = TurnLeft0,
+        Left = TurnLeft90,
+        UpSideDown = TurnLeft180,
+        Right = TurnLeft270,
     }
 
     public class OCRImageSizeInfo

@@ -10,9 +10,7 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using DralaNia.ViewModel;
 using ReceiptDB.Model;
-using DralaNia.NavWindow;
 using DralaNia;
-using MYOBUtility;
 using ScanManagerReceipt.MYOB;
 
 namespace DralaNia.MYOB

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using ReceiptDB.Model;
 using DralaNia.Helper.Imaging;
-using DralaNia.View.PreviewControl;
+using static DralaNia.View.PreviewControl;
 using Rotation = System.Windows.Media.Imaging.Rotation;
 
 namespace DralaNia.Model
@@ -55,14 +55,14 @@ namespace DralaNia.Model
             get
             {
                 if (ImageInfo != null)
-                    return ReceiptDB.ReceiptUtility.ConvertRotationDBtoUI(ImageInfo.RotateType);
+                    return ReceiptUtility.ConvertRotationDBtoUI(ImageInfo.RotateType);
                 return Rotation.Rotate0;
             }
             set 
             { 
                 if(value != this.Rotation)
                 {
-                    ImageInfo.RotateType =  ReceiptDB.ReceiptUtility.ConvertRotationUItoDB(value);
+                    ImageInfo.RotateType =  ReceiptUtility.ConvertRotationUItoDB(value);
                 }
             } 
         }
@@ -73,7 +73,7 @@ namespace DralaNia.Model
         /// </summary>
         public List<Rect> HighlightAreas(ReceiptInfo receiptInfo, string areaName)
         {
-            var dbRect = ReceiptDB.ReceiptUtility.GetDBRect(receiptInfo, areaName);
+            var dbRect = ReceiptUtility.GetDBRect(receiptInfo, areaName);
             if(dbRect!=null && dbRect.Page == this.Page)
             {
                 var rect = new Rect(dbRect.X,dbRect.Y,dbRect.Width,dbRect.Height);
@@ -148,7 +148,7 @@ namespace DralaNia.Model
             get
             {
                 if (ImageInfo != null)
-                    return Path.Combine(ReceiptDB.SpecialPath.ReceiptDBImageFolder, ImageInfo.ImageFile);
+                    return Path.Combine(SpecialPath.ReceiptDBImageFolder, ImageInfo.ImageFile);
                 return string.Empty;
             }
         }
@@ -160,7 +160,7 @@ namespace DralaNia.Model
             get
             {
                 if (ImageInfo != null && !string.IsNullOrEmpty(ImageInfo.OCRTargetFile))
-                    return Path.Combine(ReceiptDB.SpecialPath.ReceiptDBImageFolder, ImageInfo.OCRTargetFile);
+                    return Path.Combine(SpecialPath.ReceiptDBImageFolder, ImageInfo.OCRTargetFile);
 
                 return string.Empty;
             }
@@ -174,7 +174,7 @@ namespace DralaNia.Model
             get
             {
                 if (ImageInfo != null)
-                    return Path.Combine(ReceiptDB.SpecialPath.ReceiptDBImageFolder, string.IsNullOrEmpty(ImageInfo.OCRTargetFile)?ImageInfo.ImageFile:ImageInfo.OCRTargetFile);
+                    return Path.Combine(SpecialPath.ReceiptDBImageFolder, string.IsNullOrEmpty(ImageInfo.OCRTargetFile)?ImageInfo.ImageFile:ImageInfo.OCRTargetFile);
                 return string.Empty;
             }
         }

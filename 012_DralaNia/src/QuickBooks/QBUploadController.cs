@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using OAuth2.Model;
 using Mivolix.Action;
 using ScanManager;
 using DralaNia.ViewModel;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
-using ScanSmart;
 
 namespace DralaNia.View
 {

@@ -1,8 +1,5 @@
-using QboSetting;
 using ReceiptDB;
 using ReceiptDB.Model;
-using DralaNia.QBO.Controller;
-using DralaNia.View.SubWindow;
 using DralaNia.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DralaNia.Common;
 using DralaNia.MYOB;
 using DralaNia.ViewModel;
 using System;

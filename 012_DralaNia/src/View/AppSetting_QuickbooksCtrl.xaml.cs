@@ -1,5 +1,3 @@
-using QBO.Controller;
-using QboSetting;
 using DralaNia.QuickBooks;
 using System;
 using System.ComponentModel;

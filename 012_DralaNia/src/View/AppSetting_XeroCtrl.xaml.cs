@@ -1,4 +1,3 @@
-using DralaNia.Common;
 using DralaNia.Xero;
 using DralaNia.ViewModel;
 using System;

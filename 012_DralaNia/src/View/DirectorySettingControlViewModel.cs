@@ -1,4 +1,3 @@
-using Mivolix.ScanSmart.Common.TargetFolder;
 using ScanManager;
 using DralaNia.ViewModel;
 using System;

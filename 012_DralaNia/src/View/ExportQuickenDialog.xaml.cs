@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using QifUtility;
-using DralaNia.Common;
 using DralaNia.Properties;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using ReceiptDB.Models;
 using DralaNia.ViewModel;
 using System;
 using System.ComponentModel;
@@ -327,7 +326,7 @@ namespace DralaNia.View
             }
 
             // 右ペインを動かす
-            if (ViewModel.ViewMode == AllocateMode.GridView)
+            if (ViewModel.ViewMode == MainViewModel.ViewModeType.MainView)
             {
                 // FillBehavior.Stop drops the animated value when the animation ends. The
                 // Completed handler then sets the final width as a local value so the pane stays

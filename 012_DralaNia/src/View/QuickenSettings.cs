@@ -1,4 +1,3 @@
-using DralaNia.Common;
 using System;
 using System.Collections.Generic;
 using System.IO;

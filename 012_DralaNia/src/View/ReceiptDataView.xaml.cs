@@ -1,6 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using DocumentCapture.OCR.Utils;
-using ScanSmart;
 using DralaNia.ViewModel;
 using DralaNia.Properties;
 using System;

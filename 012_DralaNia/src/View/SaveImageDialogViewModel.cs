@@ -1,4 +1,3 @@
-using Mivolix.ScanSmart.Receipt.XeroUtility;
 using ReceiptDB.Model;
 using ScanManager;
 using DralaNia.ViewModel;

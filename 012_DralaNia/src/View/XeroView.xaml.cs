@@ -1,4 +1,3 @@
-using DralaNia.Helpers;
 using DralaNia.ViewModel;
 using DralaNia.Xero;
 using DralaNia.Properties;

@@ -1,11 +1,9 @@
-using DralaNia.Helpers;
 using DralaNia.ViewModel;
 using ScanManager;
 using DralaNia.Properties;
 using DralaNia.Xero;
 using System;
 using System.Windows;
-using static DralaNia.Helpers.LicenseManager;
 
 namespace DralaNia.View
 {

@@ -1,7 +1,3 @@
-using MivolixCommonLib;
-using MivolixCommonLib.Logger;
-using MivolixCommonLib.Resources;
-using MivolixCommonLib.WpfView;
 using Mivolix.OCR.Accounting;
 using ReceiptDB;
 using ReceiptDB.Model;
@@ -19,6 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {
@@ -85,14 +82,14 @@ namespace DralaNia.ViewModel
         public async Task<bool> Initialize(bool skipUpgradeMsg = false)
         {
             bool ret = await Task.Run(() => {
-                return ReceiptUtility.InitializeDataBaseAndShowMessage(MivolixCommonLib.SpecialPath.ReceiptDBFilePath, skipUpgradeMsg);
+                return ReceiptUtility.InitializeDataBaseAndShowMessage(SpecialPath.ReceiptDBFilePath, skipUpgradeMsg);
             });
             if( ret )
             {
                 ret = await Task.Run(()=>
                 {
                     var b = true;
-                    var db = new ReceiptDataBase(MivolixCommonLib.SpecialPath.ReceiptDBFilePath);
+                    var db = new ReceiptDataBase(SpecialPath.ReceiptDBFilePath);
                     try
                     {
                         var r = db.Receipts().ToList();
@@ -222,7 +219,7 @@ namespace DralaNia.ViewModel
             await Task.Run(() =>
             {
                 string args = "/ACTION:\"44BB540B-E5ED-4B95-B14D-6B7D3D69916F\" /SCN";
-                string FilePath = MivolixCommonLib.SpecialPath.ScanManagerExePath;
+                string FilePath = SpecialPath.ScanManagerExePath;
                 if (File.Exists(FilePath))
                 {
                     ProcessStartInfo sInfo = new ProcessStartInfo(FilePath, args);
@@ -785,7 +782,7 @@ namespace DralaNia.ViewModel
                                     // Recognition runs on a copy of the receipt, and only a
                                     // successful result is written back to the database.
                                     var ocrResult = new ReceiptDB.Model.ReceiptInfo(info);
-                                    if (ocrControll.DoOCR(path, ref ocrResult, image.Rotation, page))
+                                    if (ocrControll.DoOCR(path, ref ocrResult, ReceiptUtility.ConvertRotationDBtoUI(image.RotateType), page))
                                     {
                                         // New recognition results always drop a confirmed receipt
                                         // back to Pending, so the user has to confirm it again.

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Mivolix.OCR.Accounting;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
 using ReceiptDB;
 using ReceiptDB.Model;
@@ -21,7 +20,7 @@ using ScanManager;
 using DralaNia.Model;
 using DralaNia.Properties;
 using DralaNia.View;
-using DralaNia.View.PreviewControl;
+using static DralaNia.View.PreviewControl;
 using TfxUtility;
 
 namespace DralaNia.ViewModel

@@ -1,31 +1,11 @@
-using DocumentCapture.Common;
 using DocumentCaptureCore;
-using DocumentCaptureCore.Captures;
-using FileUtility;
-using ImageUtility;
-using ImagingCore.Capture;
-using MYOB.UI;
-using MYOBUtility;
-using QBOSetting;
-using QBOUtility;
-using QPDF;
 using ReceiptDB.Model;
-using ReceiptDB.Service;
-using DralaNia.Accounting;
-using DralaNia.Enum;
-using DralaNia.Extension;
 using DralaNia.Helper;
-using DralaNia.Helper.Flow;
 using DralaNia.MYOB;
-using DralaNia.OCR;
 using DralaNia.Properties;
 using DralaNia.QuickBooks;
 using DralaNia.QuickBooksDesktop;
-using DralaNia.SaveCsv;
-using DralaNia.Sirius;
-using DralaNia.Utility;
 using DralaNia.View;
-using DralaNia.View.ViewModel;
 using DralaNia.Xero;
 using System;
 using System.Linq;
@@ -36,32 +16,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TfxUtility;
-using XEROUtility.Utility;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {
     public partial class MainViewModel : ViewModelBase
     {
-        /// <summary>
-        /// Polls every 100 ms while the current progress is busy, for at most 51 checks (about 5
-        /// seconds), then returns even if still busy. Throws OperationCanceledException if that
-        /// progress is cancelled meanwhile.
-        /// </summary>
-        private async Task WaitBusy()
-        {
-            // Keeps the progress object that exists now, so a Progress replaced during the wait is
-            // not the one polled.
-            var progress = Progress;
-            var i = 0;
-            do
-            {
-                // The check runs before the first delay, so a progress that is already cancelled
-                // throws right away.
-                progress.CancelToken?.Token.ThrowIfCancellationRequested();
-                await Task.Delay(100);
-            } while (progress.IsBusy && ++i <= 50);
-        }
-
         /// <summary>
         /// async void, so any exception that escapes here cannot be awaited by a caller. Every path
         /// that leaves early clears IsBusy itself.

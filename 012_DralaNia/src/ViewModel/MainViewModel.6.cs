@@ -8,9 +8,9 @@ using System.Windows.Threading;
 using DralaNia.View;
 using DralaNia.Xero;
 using DralaNia.MYOB;
-using DralaNia.QuickBooksOnline;
 
 using Point = System.Windows.Point;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {
@@ -186,7 +186,7 @@ namespace DralaNia.ViewModel
                 CloseProgress();
                 IsBusy = false;
             }
-            catch (Xero.NetStandard.OAuth2.Client.ApiException xeroError)
+            catch (global::Xero.NetStandard.OAuth2.Client.ApiException xeroError)
             {
                 var errorMsg = string.Empty;
 

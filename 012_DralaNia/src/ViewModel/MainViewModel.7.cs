@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {

@@ -6,25 +6,13 @@ using System.Windows.Threading;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using ReceiptDB;
 using ReceiptDB.Model;
-using ScanManagerReceipt;
-using ScanManagerReceipt.Manager;
-using ScanManagerReceipt.Manager.OCR;
 using ScanManagerReceipt.MYOB;
-using DralaNia.Extensions;
-using DralaNia.Info;
-using DralaNia.Info.GoogleAnalytics;
 using DralaNia.MYOB;
 using DralaNia.Properties;
-using DralaNia.QBO;
 using DralaNia.View;
 using DralaNia.Xero;
-using DralaNia.Converter;
-using DralaNia.Controller;
-using DralaNia.Control;
-using DralaNia.LicenseUpdateProcess;
-using ImageIO;
-using DralaNia.Self;
 using Xero.NetStandard.OAuth2.Client;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {

@@ -10,32 +10,16 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Threading;
 using System.Threading.Tasks;
-using DralaNia.Controller;
 using DralaNia.Model;
 using ReceiptDB;
 using ReceiptDB.Model;
-using ReceiptDB.View;
-using ScanSmart;
+using ScanManager;
 
 namespace DralaNia.ViewModel
 {
-    /// <summary>
-    /// Callbacks supplied by the view so the view model can reach controls. The calls shown here
-    /// use ?.Invoke, so an unset callback does nothing.
-    /// </summary>
-    public delegate bool IsExportMenuOpenedDelegate();
-    public delegate bool IsExportMenuClosedDelegate();
-    public delegate void OpenExportMenuDelegate();
-    public delegate void CloseExportMenuDelegate();
-    public delegate List<string> LoadDataGridStatusDelegate();
-    public delegate void SaveDataGridStatusDelegate(List<string> columns);
-    public delegate DataGrid ReceiptDataGridDelegate();
-    public delegate View.PreviewControl PreviewControlDelegate();
-
     public partial class MainViewModel : ViewModelBase
     {
         public event EventHandler ViewModeChanged;
-        public enum ViewModeType { MainView, EditView };
 
         public IsExportMenuOpenedDelegate IsExportMenuOpened { get; set; }
         public IsExportMenuClosedDelegate IsExportMenuClosed { get; set; }
@@ -54,7 +38,7 @@ namespace DralaNia.ViewModel
         private ProgressViewModel _progress = null;
         private ReceiptEditViewModel _editview = null;
 
-        private FilterType _filterType = FilterType.FilterStatus_All;
+        private FilterType _filterType = FilterType.All;
         private ListCollectionView _receipts;
         private List<ReceiptImage> _currentReceiptImages;
         private ReceiptImage _selectedImage;
@@ -101,6 +85,14 @@ namespace DralaNia.ViewModel
         public ICommand PurchaseCommand { get; set; }
         public ICommand InputLicenseCommand { get; set; }
         #endregion Commands
+
+        /// <summary>
+        /// A command over the two delegates; no check here reads the command parameter.
+        /// </summary>
+        private ICommand CreateCommand(Action<object> execute, Func<object, bool> canExecute)
+        {
+            return new ScanManager.DelegateCommand(execute, () => canExecute(null));
+        }
 
         private void CreateCommands()
         {
