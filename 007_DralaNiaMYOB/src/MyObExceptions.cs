@@ -6,8 +6,8 @@ namespace ScanManagerReceipt.MYOB
 {
     /// <summary>
     /// MYOB refused a request. Made from the response body: MYOB's first error gives Code (its
-    /// ErrorCode, such as "4224") and the message; a body that is not such an error is the
-    /// message itself.
+    /// ErrorCode, such as "4224"), Type (its Name), the message and Detail (its
+    /// AdditionalDetails); a body that is not such an error is the message itself.
     /// </summary>
     public class MyObUploadException : Exception
     {
@@ -26,6 +26,8 @@ namespace ScanManagerReceipt.MYOB
                 if (error != null)
                 {
                     Code = error["ErrorCode"]?.ToString();
+                    Type = error["Name"]?.ToString();
+                    Detail = error["AdditionalDetails"]?.ToString();
                     message = error["Message"]?.ToString();
                 }
             }
@@ -35,6 +37,10 @@ namespace ScanManagerReceipt.MYOB
         }
 
         public string Code { get; }
+
+        public string Type { get; }
+
+        public string Detail { get; }
 
         public override string Message => string.IsNullOrEmpty(message) ? base.Message : message;
     }

@@ -663,11 +663,11 @@ namespace DralaNia
         /// </summary>
         private string GetClientID()
         {
-            string value = AppGlobalSettings.Instance.AnalyticsUserID;
+            string value = DocumentCaptureCore.AppGlobalSettings.Instance.AnalyticsUserID;
             if (value.Length == 0)
             {
                 value = Guid.NewGuid().ToString();
-                AppGlobalSettings.Instance.AnalyticsUserID = value;
+                DocumentCaptureCore.AppGlobalSettings.Instance.AnalyticsUserID = value;
             }
             return value;
         }
@@ -678,7 +678,7 @@ namespace DralaNia
         /// </summary>
         public bool SetPermissionGA(bool accept)
         {
-            AppGlobalSettings.Instance.IsAcceptedGA = accept ? 1 : 0;
+            DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = accept ? 1 : 0;
             return true;
         }
 
@@ -688,7 +688,7 @@ namespace DralaNia
         /// </summary>
         public bool GetPermissionGA()
         {
-            if (AppGlobalSettings.Instance.IsAcceptedGA == -1)
+            if (DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA == -1)
             {
                 try
                 {
@@ -709,22 +709,22 @@ namespace DralaNia
                         }
                         localKey.Close();
                     }
-                    AppGlobalSettings.Instance.IsAcceptedGA = acceptFlag;
+                    DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = acceptFlag;
                     return acceptFlag != 0;
                 }
                 catch (NullReferenceException)
                 {
-                    AppGlobalSettings.Instance.IsAcceptedGA = 0;
+                    DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = 0;
                 }
                 catch (Exception)
                 {
-                    AppGlobalSettings.Instance.IsAcceptedGA = 0;
+                    DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = 0;
                 }
                 return false;
             }
             else
             {
-                return AppGlobalSettings.Instance.IsAcceptedGA > 0;
+                return DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA > 0;
             }
         }
 

@@ -171,7 +171,7 @@ namespace DralaNia
         {
             // Only updates the cached flag (1 or 0) and never writes the registry. Always returns
             // true.
-            AppGlobalSettings.Instance.IsAcceptedGA = accept ? 1 : 0;
+            DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = accept ? 1 : 0;
 
             return true;
         }
@@ -187,8 +187,8 @@ namespace DralaNia
         {
             // -1 means consent has not been read yet. Any other value is the cached answer, where
             // greater than 0 means accepted.
-            if (AppGlobalSettings.Instance.IsAcceptedGA != -1){  // Get information of permission from cache that is in class AppGlobalSettings
-                return AppGlobalSettings.Instance.IsAcceptedGA > 0 ? true : false;
+            if (DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA != -1){  // Get information of permission from cache that is in class AppGlobalSettings
+                return DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA > 0 ? true : false;
             }
 
             try
@@ -213,17 +213,17 @@ namespace DralaNia
                     local.Close();
                 }
                 // Set Information of permission in class AppGlobalSettings cache.
-                AppGlobalSettings.Instance.IsAcceptedGA = value;
+                DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = value;
 
                 return value != 0;
             }
             catch (NullReferenceException) {
                 // Caching 0 on failure means the registry is not read again until SetPermissionGA
                 // changes the cache.
-                AppGlobalSettings.Instance.IsAcceptedGA = 0;
+                DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = 0;
             }
             catch (Exception) {
-                AppGlobalSettings.Instance.IsAcceptedGA = 0;
+                DocumentCaptureCore.AppGlobalSettings.Instance.IsAcceptedGA = 0;
             }
 
             return false;

@@ -71,6 +71,17 @@ namespace DralaNia
         }
 
         private Dictionary<string, object> propertyDictionary = null;
+
+        /// <summary>
+        /// A receipt item has no settings of its own; the naming scheme stores its TypeId.
+        /// </summary>
+        public void Save(ScanManager.IniDocument document, string sectionName)
+        {
+        }
+
+        public void Load(ScanManager.IniDocument document, string sectionName)
+        {
+        }
     }
 
     public class ReceiptVenderNamingSchmeItem : ReceiptPropertySchmeItem

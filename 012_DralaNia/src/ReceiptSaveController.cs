@@ -14,7 +14,6 @@ namespace DralaNia
 
 	using static DralaNia.View.SaveImageDialog;
 
-	using AppGlobalSettings = DocumentCaptureCore.AppGlobalSettings;
 	using ProgressInfo = DralaNia.ViewModel.ProgressInfo;
 
 	/// <summary>
@@ -93,9 +92,9 @@ namespace DralaNia
 		public static bool IsMultiPage(ScanManager.SaveSetting saveSetting)
 		{
 			var isMultiPage = true;
-			if (saveSetting != null && saveSetting.Format == ScanManager.SaveFormat.Pdf)
+			if (saveSetting != null && saveSetting.Format == ScanManager.SaveFormat.PDF)
 			{
-				if (bool.TryParse(saveSetting.FileFormatSettings.GetData(ScanManager.SaveFormat.Pdf, "CreateAll", "true"), out var createAll))
+				if (bool.TryParse(saveSetting.FileFormatSettings.GetData(ScanManager.SaveFormat.PDF, "CreateAll", "true"), out var createAll))
 				{
 					isMultiPage = !createAll;
 				}
@@ -125,8 +124,8 @@ namespace DralaNia
 			{
 				// Failures while loading global settings are swallowed, leaving
 				// IsOpenFolderAfterSaving false.
-				AppGlobalSettings.LoadFromXmlFile();
-				this.IsOpenFolderAfterSaving = AppGlobalSettings.Instance.OpenFolderAfterSaving;
+				DocumentCaptureCore.AppGlobalSettings.LoadFromXmlFile();
+				this.IsOpenFolderAfterSaving = DocumentCaptureCore.AppGlobalSettings.Instance.OpenFolderAfterSaving;
 			}
 			catch { }
 		}
@@ -136,7 +135,7 @@ namespace DralaNia
 			this.SaveSetting = CreateSaveSetting();
 			this.OriginalFileNameScheme = this.SaveSetting.FileNamingScheme;
 			this.SaveSetting.FileNamingScheme = new FileNamingScheme2(this.OriginalFileNameScheme);
-			this.SaveSetting.Format = ScanManager.SaveFormat.Bmp;
+			this.SaveSetting.Format = ScanManager.SaveFormat.BMP;
 		}
 
 		public async Task SaveImage(List<ReceiptDB.Model.ReceiptInfo> receiptInfos, IProgress<ProgressInfo> progress)

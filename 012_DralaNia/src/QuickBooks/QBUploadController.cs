@@ -8,6 +8,8 @@ using System.Windows;
 using Mivolix.Action;
 using ScanManager;
 using DralaNia.ViewModel;
+using DralaNia.MYOB;
+using ReceiptDB.Model;
 
 namespace DralaNia.QuickBooks
 {
@@ -97,11 +99,11 @@ namespace DralaNia.QuickBooks
                 {
                     SaveSetting setting = new SaveSetting();
                     setting.Format = SaveFormat.JPEG;
-                    setting.TargetFolderIndex = TargetFolderIndex.UserSetting;
+                    setting.TargetFolderIndex = TargetFolderIndex.Custom;
                     setting.TargetFolder = SpecialPath.ReceiptDBImageFolder;
                     setting.FileNamingScheme = new FileNamingScheme();
                     setting.FileNamingScheme.Add(new FixedStringCharacterNamingItem("Image", false));
-                    setting.FileNamingScheme.Add(new DateTimeCharacterNamingItem(DateTime.Now, DateFormat.ddmmyyyy));
+                    setting.FileNamingScheme.Add(new DateTimeCharacterNamingItem(DateTime.Now, DateFormat.DDMMYYYY));
                     setting.FileNamingScheme.Add(new CounterCharacterNamingItem(5, 1));
 
                     var controller = new SaveController(setting, null);

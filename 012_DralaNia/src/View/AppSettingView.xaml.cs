@@ -175,7 +175,7 @@ namespace DralaNia.View
         {
             get
             {
-                return LicenseManager.Instance.IsShowLicenseManagementTab;
+                return ScanManager.LicenseManager.Instance.IsShowLicenseManagementTab;
             }
         }
 

@@ -104,12 +104,12 @@ namespace DralaNia.View
                 if (SaveSetting != null)
                 {
                     // The write also happens when the text is unchanged but an index choice is
-                    // active, so that a typed path always switches the setting back to NotSpecify.
+                    // active, so that a typed path always switches the setting back to Custom.
                     if (SaveSetting.TargetFolder != value ||
-                        SaveSetting.TargetFolderIndex != ScanManager.TargetFolderIndex.NotSpecify)
+                        SaveSetting.TargetFolderIndex != ScanManager.TargetFolderIndex.Custom)
                     {
                         //フォルダ指定に変えて入力時削除
-                        SaveSetting.TargetFolderIndex = ScanManager.TargetFolderIndex.NotSpecify;
+                        SaveSetting.TargetFolderIndex = ScanManager.TargetFolderIndex.Custom;
                         SaveSetting.TargetFolder = value;
                         this.RaisePropertyChanged(nameof(TargetFolder));
                     }

@@ -116,10 +116,10 @@ namespace DralaNia.View
             var availableFormats = new List<FileFormatComboItem>()
             {
                 new FileFormatComboItem(
-                    ScanManager.SaveFormat.PDF_SERACHABLE,
+                    ScanManager.SaveFormat.SPDF,
                     FileFormatToName(
-                        ScanManager.SaveFormat.PDF_SERACHABLE),
-                        FileFormatToIconPath(ScanManager.SaveFormat.PDF_SERACHABLE)),
+                        ScanManager.SaveFormat.SPDF),
+                        FileFormatToIconPath(ScanManager.SaveFormat.SPDF)),
                 new FileFormatComboItem(
                     ScanManager.SaveFormat.PDF,
                     FileFormatToName(ScanManager.SaveFormat.PDF),

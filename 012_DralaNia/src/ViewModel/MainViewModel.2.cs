@@ -985,7 +985,7 @@ namespace DralaNia.ViewModel
                 {
                     foreach (var info in selectedReceipts)
                     {
-                        List<ImageInfo> images = null;
+                        List<ReceiptDB.Model.ImageInfo> images = null;
                         // Removing the row from the view and reading its image list both happen on
                         // the UI thread, because the collection view and the database are also
                         // used from there.

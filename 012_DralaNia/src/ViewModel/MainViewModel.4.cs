@@ -599,7 +599,7 @@ namespace DralaNia.ViewModel
                         // The line below reports index + 1 once the receipt is done.
                         Progress.ProgressInterface.Report(new ProgressInfo { ProgressText = string.Format("{0} / {1}", info.index, SelectedReceipts.Count), ProgressValue = (int)((double)info.index / SelectedReceipts.Count * 100) });
 
-                        ImageInfo image = null;
+                        ReceiptDB.Model.ImageInfo image = null;
                         int receiptIndex = 0;
                         // Database and list access go through the UI thread. The list index is
                         // captured so the result can be written back to the same row.

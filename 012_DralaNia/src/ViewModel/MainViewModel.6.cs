@@ -364,7 +364,7 @@ namespace DralaNia.ViewModel
                                     MessageBox.Show(Application.Current.MainWindow, Properties.Resources.ErrorMessage_QB_BankAccount_Required, Properties.Resources.MainWindowTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                                     throw new OperationCanceledException();
                                 }
-                                catch (MyobUploadException ex)
+                                catch (ScanManagerReceipt.MYOB.MyObUploadException ex)
                                 {
                                     String title = !String.IsNullOrEmpty(ex.Type) ? ex.Type : Properties.Resources.MainWindowTitle;
                                     String message = string.Format("{0}\n\n{1}", ex.Message, ex.Detail);
@@ -380,7 +380,7 @@ namespace DralaNia.ViewModel
                                     upload?.Dispose();
                                     throw ex;
                                 }
-                                catch (MyobInvalidClassificationException)
+                                catch (ScanManagerReceipt.MYOB.AccountNotFoundException)
                                 {
                                     // Classification情報が不正な場合は、一旦キューに入れて最後にまとめて通知する
                                     uploadDelayed.Add(data.ReceiptInfo);

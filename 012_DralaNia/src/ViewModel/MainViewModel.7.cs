@@ -60,9 +60,9 @@ namespace DralaNia.ViewModel
                 MyobUploadController.MyobTransaction sendTransaction = TransactionFromRadiobutton_ForMyOb(dialog.TargetExpenceTransaction);
                 List<ReceiptInfo> validatedReceipts = null;
 
-                // Expense needs Vendor and Category; the other transaction type also needs
+                // A bill needs Vendor and Category; the other transaction type also needs
                 // PaymentAccount.
-                if (sendTransaction == MyobUploadController.MyobTransaction.Expense)
+                if (sendTransaction == MyobUploadController.MyobTransaction.Bill)
                 {
                     // ベンダ、仕入先が設定されて居ない場合は末警告を表示
                     var targets_v = SelectedReceipts.Where(x => string.IsNullOrEmpty(x.Vendor));

@@ -8,6 +8,7 @@ using ReceiptDB;
 using ReceiptDB.Model;
 using ScanManager;
 using DralaNia.ViewModel;
+using DralaNia.MYOB;
 using static DralaNia.Xero.XeroUploadController;
 
 namespace DralaNia.Xero
@@ -148,7 +149,7 @@ namespace DralaNia.Xero
                     var config = new SaveSetting()
                     {
                         Format = SaveFormat.JPEG,
-                        TargetFolderIndex = TargetFolderIndex.CustomFolder,
+                        TargetFolderIndex = TargetFolderIndex.Custom,
                         TargetFolder = SpecialPath.ReceiptDBImageFolder,
                     };
 
@@ -157,7 +158,7 @@ namespace DralaNia.Xero
                     // The file name is "Image", then the date, then a 5-digit counter starting at
                     // 1.
                     config.FileNamingScheme.Add(new FixedStringCharacterNamingItem("Image", false));
-                    config.FileNamingScheme.Add(new DateTimeCharacterNamingItem(DateTime.Now, DateFormat.YYYYxMMxDD_HYPHEN));
+                    config.FileNamingScheme.Add(new DateTimeCharacterNamingItem(DateTime.Now, DateFormat.YYYY_MM_DD));
                     config.FileNamingScheme.Add(new CounterCharacterNamingItem(5, 1));
 
                     // Save the file.

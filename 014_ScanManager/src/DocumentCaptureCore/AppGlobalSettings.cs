@@ -104,8 +104,13 @@ namespace DocumentCaptureCore
         // Receipt manager
         private bool isShowReceiptTrial = true;
         public bool IsShowReceiptTrial { get { return isShowReceiptTrial; } set { SetProperty(ref isShowReceiptTrial, value); } }
-        private string analyticsUserID;
+        private string analyticsUserID = string.Empty;
         public string AnalyticsUserID { get { return analyticsUserID; } set { SetProperty(ref analyticsUserID, value); } }
+        /// <summary>
+        /// The user's answer to sending usage data: 1 yes, 0 no, -1 not read yet.
+        /// </summary>
+        private int isAcceptedGA = -1;
+        public int IsAcceptedGA { get { return isAcceptedGA; } set { SetProperty(ref isAcceptedGA, value); } }
 
         private void SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
