@@ -24,6 +24,7 @@ namespace Suite.Tests
         {
             public string Method;
             public string Path;
+            public string Query;
             public byte[] Body;
             public System.Collections.Specialized.NameValueCollection Headers;
             public string Text => Encoding.UTF8.GetString(Body);
@@ -62,7 +63,7 @@ namespace Suite.Tests
                 }
                 var body = new MemoryStream();
                 context.Request.InputStream.CopyTo(body);
-                var request = new Request { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, Body = body.ToArray(), Headers = context.Request.Headers };
+                var request = new Request { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, Query = Uri.UnescapeDataString(context.Request.Url.Query), Body = body.ToArray(), Headers = context.Request.Headers };
                 Tuple<int, string> answer;
                 lock (Requests)
                 {
