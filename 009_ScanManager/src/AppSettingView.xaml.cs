@@ -5,8 +5,8 @@ namespace ScanManager
 {
     /// <summary>
     /// The application settings: the scanner and its scan settings, this computer's name for
-    /// network scanners, the destinations shown (AppSetting_DestionationCtrl), the save formats
-    /// (AppSetting_FileSaveCtrl), image enhancement (AppSetting_EnhanceCtrl) and the usage
+    /// network scanners, the destinations shown (AppSetting_DestionationCtrl), the file names and
+    /// save formats (AppSetting_FilenameCtrl, AppSetting_FileSaveCtrl), image enhancement (AppSetting_EnhanceCtrl) and the usage
     /// survey. OK keeps the changes (true); the scanner is changed at once.
     /// </summary>
     public partial class AppSettingView : Window
@@ -21,6 +21,7 @@ namespace ScanManager
             this.scanController = scanController;
             changeScannerButton.IsEnabled = canChangeDevice;
             fileSaveSetting.SaveSetting = ActionViewModelBase.CreateSaveSetting(scanController?.ProjectManager?.DevCap?.IsSupportPhotoMode == false);
+            fileNameSetting.SaveSetting = fileSaveSetting.SaveSetting;
             computerName.Text = ChangeComputerNameWindow.LoadPCUniqueIdOfThisPC();
             ShowScanner();
         }
@@ -76,6 +77,7 @@ namespace ScanManager
                 }
                 settings.SaveToXmlFile();
             }
+            fileSaveSetting.SaveSetting.Save(ApplicationUtility.GetSaveSettingPath());
             AppGlobalSettings.SaveToXmlFile();
             DialogResult = true;
         }

@@ -22,7 +22,7 @@ namespace ScanManager
         private const string Measurement_ID = "YOUR_MEASUREMENT_ID";
         private const string CustomEvent_ScanSmart = "ScanSmart";
 
-        /// <summary>Consent of the usage survey, written by the installer (1 = agreed).</summary>
+        /// <summary>Consent of the usage survey (1 = agreed): the user's answer (current user), else the installer's (machine).</summary>
         private const string ConsentRegPath = @"SOFTWARE\MIVOLIX\CXGA";
         private const string ConsentRegValue = "Accepted";
 
@@ -132,10 +132,21 @@ namespace ScanManager
             }
         }
 
+        /// <summary>
+        /// The user's own answer to the usage survey (the survey dialog of the settings) comes
+        /// before the installer's.
+        /// </summary>
         public bool GetPermissionGA()
         {
             try
             {
+                using (var userKey = Registry.CurrentUser.OpenSubKey(ConsentRegPath))
+                {
+                    if (userKey?.GetValue(ConsentRegValue) is int answer)
+                    {
+                        return answer != 0;
+                    }
+                }
                 using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 using (var key = localKey.OpenSubKey(ConsentRegPath))
                 {
@@ -145,6 +156,19 @@ namespace ScanManager
             catch
             {
                 return false;
+            }
+        }
+
+        /// <summary>Keeps the user's answer to the usage survey; a refusal empties the queue.</summary>
+        public void SetPermissionGA(bool accepted)
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(ConsentRegPath))
+            {
+                key.SetValue(ConsentRegValue, accepted ? 1 : 0, RegistryValueKind.DWord);
+            }
+            if (!accepted)
+            {
+                ClearData();
             }
         }
 
