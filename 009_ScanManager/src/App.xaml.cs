@@ -510,7 +510,7 @@ namespace ScanManager
 
             string dsName = null;
             bool isReceipt = false;
-            foreach (var arg in Environment.GetCommandLineArgs())
+            foreach (var arg in args)
             {
                 // Each argument is logged before parsing, but only when the log directory already
                 // exists.

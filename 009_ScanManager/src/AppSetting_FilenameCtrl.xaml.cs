@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
 
@@ -7,8 +8,12 @@ namespace ScanManager
     /// The fixed text at the start of the saved files' names (the first part of the save
     /// settings' naming scheme), edited in the PrefixNameControl it holds.
     /// </summary>
-    public partial class AppSetting_FilenameCtrl : UserControl
+    public partial class AppSetting_FilenameCtrl : UserControl, INotifyPropertyChanged
     {
+        private SaveSetting saveSetting;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public AppSetting_FilenameCtrl()
         {
             InitializeComponent();
@@ -16,7 +21,15 @@ namespace ScanManager
         }
 
         /// <summary>Set before the control is shown; the caller saves it.</summary>
-        public SaveSetting SaveSetting { get; set; }
+        public SaveSetting SaveSetting
+        {
+            get { return saveSetting; }
+            set
+            {
+                saveSetting = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Prefix)));
+            }
+        }
 
         public string Prefix
         {

@@ -12,10 +12,13 @@ namespace ScanManager
         {
             InitializeComponent();
             ApplicationUtility.SetLayout(this);
-            DataContext = this;
         }
 
-        public string Message { get; set; }
+        public string Message
+        {
+            get { return messageText.Text; }
+            set { messageText.Text = value; }
+        }
 
         /// <summary>Offers going on read-only; set before the dialog is shown.</summary>
         public bool CanUseReadOnly
