@@ -253,8 +253,9 @@ namespace ScanManager
             {
                 message = Properties.Resources.MESSAGE_MEMORY_ERROR;
             }
-            catch (ArgumentException)
+            catch (Exception e) when (e is ArgumentException || e is System.ComponentModel.Win32Exception)
             {
+                // A failed edit, or no image processor to run.
                 message = Properties.Resources.Message_Error_ImageProcess;
             }
             if (message != null)
