@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Mivolix.OCR.Accounting;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
 using ReceiptDB;
 using ReceiptDB.Model;
@@ -21,7 +20,7 @@ using ScanManager;
 using DralaNia.Model;
 using DralaNia.Properties;
 using DralaNia.View;
-using DralaNia.View.PreviewControl;
+using static DralaNia.View.PreviewControl;
 using TfxUtility;
 
 namespace DralaNia.ViewModel
@@ -367,7 +366,7 @@ namespace DralaNia.ViewModel
 
             var parent = Window.GetWindow(Application.Current.MainWindow);
             //ダイアログで表示
-            var appSetting = new AppSettingView()
+            var appSetting = new DralaNia.View.AppSettingView()
             {
                 ExportDataBase = new ExportDataBase(ExportDataBase),
                 ImportDataBase = new ImportDataBase(ImportDataBase),
@@ -600,7 +599,7 @@ namespace DralaNia.ViewModel
                         // The line below reports index + 1 once the receipt is done.
                         Progress.ProgressInterface.Report(new ProgressInfo { ProgressText = string.Format("{0} / {1}", info.index, SelectedReceipts.Count), ProgressValue = (int)((double)info.index / SelectedReceipts.Count * 100) });
 
-                        ImageInfo image = null;
+                        ReceiptDB.Model.ImageInfo image = null;
                         int receiptIndex = 0;
                         // Database and list access go through the UI thread. The list index is
                         // captured so the result can be written back to the same row.
