@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using DocumentCaptureCore;
+using Microsoft.Win32;
 using ScanManager;
 using Xunit;
 
@@ -124,6 +125,31 @@ namespace Suite.Tests
             Assert.Equal(LicenseState.ActivateLimited, ReceiptLicense.StateFromStatus(gatewayTimeOut, status, true, LicenseState.Activated));
             Assert.Equal(LicenseState.Unknown, ReceiptLicense.StateFromStatus(gatewayTimeOut, status, false, LicenseState.Activated));
             Assert.Equal(LicenseState.Unknown, ReceiptLicense.StateFromStatus(gatewayTimeOut, status, true, LicenseState.InTrial));
+        }
+
+        // The usage survey's answer, given in the settings, decides whether usage is reported:
+        // after a refusal nothing is queued for Google Analytics.
+        [Fact]
+        public void UsageSurveyAnswerDecidesWhetherUsageIsReported()
+        {
+            var manager = GoogleAnalytics4Manager.GetInstance();
+            try
+            {
+                manager.SetPermissionGA(true);
+                Assert.True(manager.GetPermissionGA());
+
+                manager.SetPermissionGA(false);
+                Assert.False(manager.GetPermissionGA());
+                manager.SendDestination(new AnalyticsDestinationInfo { Model = "MIVOLIX DS-C490", DestinationCount = 2 }, false);
+                Assert.Empty(ScanManager.Properties.Settings.Default.GA4_SendData ?? new System.Collections.Specialized.StringCollection());
+            }
+            finally
+            {
+                using (var key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\MIVOLIX\CXGA", true))
+                {
+                    key?.DeleteValue("Accepted", false);
+                }
+            }
         }
     }
 }

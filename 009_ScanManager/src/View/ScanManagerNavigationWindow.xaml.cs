@@ -1,4 +1,5 @@
 using DocumentCaptureCore;
+using Microsoft.Win32;
 using System;
 using System.Windows;
 using System.Windows.Navigation;
@@ -10,11 +11,14 @@ namespace ScanManager
     /// destination's page; a destination that has finished closes the window (SilentClose).
     /// Started by the program (every launch mode but the normal one), it first scans with the
     /// scanner the command line named, with the paper size and sides its button asks for, and
-    /// goes straight to the destination of that mode when there is one. From the main window it
-    /// takes the pages scanned there.
+    /// goes straight to the destination of that mode when there is one (the first scan from a
+    /// button shows PushScanMessage). From the main window it takes the pages scanned there.
     /// </summary>
     public partial class ScanManagerNavigationWindow : NavigationWindow
     {
+        private const string SettingKey = @"HKEY_CURRENT_USER\Software\MIVOLIX\MivolixScanManager\";
+        private const string PushScanMessageShown = "FirstPushScanMessageShown";
+
         private readonly ScanController scanController;
         private readonly ActionSelectView actionSelectView = new ActionSelectView();
         private readonly ImagesRepresentation images;
@@ -59,6 +63,7 @@ namespace ScanManager
                 ShowDestinationOfLaunch();
                 return;
             }
+            ShowFirstPushScanMessage();
             var settings = AppGlobalSettings.Instance;
             scanController.Initialize(images, this, settings.LastSelectedScannerDSName, settings.LastSelectedScannerAddress,
                 settings.LastSelectedScannerSerialNumber, false, true);
@@ -94,6 +99,18 @@ namespace ScanManager
             }
             actionSelectView.SetScanController(scanController, images.Database);
             ShowDestinationOfLaunch();
+        }
+
+        /// <summary>The first scan from a scanner's button tells where that is set (once).</summary>
+        private void ShowFirstPushScanMessage()
+        {
+            if (App.LaunchMode != App.ScanSmartLaunchMode.PushScanMode
+                || Registry.GetValue(SettingKey, PushScanMessageShown, 0) is int shown && shown != 0)
+            {
+                return;
+            }
+            new PushScanMessage { Owner = this }.Show();
+            Registry.SetValue(SettingKey, PushScanMessageShown, 1, RegistryValueKind.DWord);
         }
 
         /// <summary>The destination that the launch mode names (RegisterActionId), if any.</summary>
