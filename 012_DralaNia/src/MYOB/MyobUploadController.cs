@@ -38,10 +38,14 @@ namespace DralaNia.MYOB
             OnDisposed?.Invoke();
         }
 
+        /// <summary>
+        /// Expense is the bill: it needs a vendor and a category but no payment account.
+        /// </summary>
         public enum MyobTransaction
         {
             Bill,
-            SpendMoney
+            SpendMoney,
+            Expense = Bill,
         }
 
         private bool UploadProcessing

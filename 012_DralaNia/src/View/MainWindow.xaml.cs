@@ -108,6 +108,8 @@ namespace DralaNia.View
         public MainWindow()
         {
             InitializeComponent();
+            // The window's view model; Window_Loaded initializes it and shuts down without it.
+            ViewModel = new MainViewModel();
             // Command-line arguments received while the app is running bring this window forward
             // and import the given folder.
             App.ArgsReceived += this.ArgsReceivedEvent;

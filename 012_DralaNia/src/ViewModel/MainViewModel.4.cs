@@ -664,6 +664,20 @@ namespace DralaNia.ViewModel
             });
         }
         #endregion
+        #region 送信完了の確認
+        /// <summary>
+        /// Waits until the finished state shown in progress is closed by the user (its IsBusy
+        /// turns false); throws OperationCanceledException when it is cancelled meanwhile.
+        /// </summary>
+        private async Task WaitConfirmation(ProgressViewModel progress)
+        {
+            while (progress != null && progress.IsBusy)
+            {
+                progress.CancelToken?.Token.ThrowIfCancellationRequested();
+                await Task.Delay(100);
+            }
+        }
+        #endregion
         #region QuickBooks登録処理
         /// <summary>
         /// This and the two methods below show a finished state, wait for the user to close it,
@@ -695,6 +709,14 @@ namespace DralaNia.ViewModel
         }
         #endregion
         #region Xero登録処理
+        /// <summary>
+        /// Runs when the controller of the last receipt of a Xero send is disposed.
+        /// </summary>
+        private void OnExportUploadDisposed()
+        {
+            XeroSendProcess();
+        }
+
         private async void XeroSendProcess()
         {
             //この時点でプログレスを完了にしているのは、認証成功後からをプログレスとしていない(認証成功後にexportThreadをプログレスにしている)為
@@ -722,6 +744,14 @@ namespace DralaNia.ViewModel
         #endregion
 
         #region MYOB登録処理
+        /// <summary>
+        /// Runs when the controller of the last receipt of a MYOB send is disposed.
+        /// </summary>
+        private void DeleteConfigFolder()
+        {
+            MYOBSendProcess();
+        }
+
         private async void MYOBSendProcess()
         {
             //この時点でプログレスを完了にしているのは、認証成功後からをプログレスとしていない(認証成功後にexportThreadをプログレスにしている)為

@@ -281,7 +281,7 @@ namespace DralaNia.ViewModel
                 {
                     // add extra information
                     // like as bankFeed and TargetTransecation information.
-                    MyobView view = new MyobView() { Owner = Application.Current.MainWindow };
+                    MyobSendWindow view = new MyobSendWindow() { Owner = Application.Current.MainWindow };
                     if (view.ShowDialog() == true)
                     {
                         CommitEditData();
@@ -332,7 +332,7 @@ namespace DralaNia.ViewModel
 
                         // Read before SelectedReceipts is replaced. The whole run uses the same
                         // transaction type.
-                        uploadTransactionType = TransactionFromRadiobutton_ForMyob(view.TargetExpenceTransaction);
+                        uploadTransactionType = TransactionFromRadiobutton_ForMyOb(view.TargetExpenceTransaction);
 #pragma warning disable 4014
                         SelectedReceipts = subset;
                         foreach (var data in SelectedReceipts.Select((x, index) => new { ReceiptInfo = x, Index = index }))

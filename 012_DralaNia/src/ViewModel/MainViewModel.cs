@@ -915,9 +915,9 @@ namespace DralaNia.ViewModel
                 var receipt = Receipts.GetItemAt(i) as ReceiptInfo;
                 if (receipt != null)
                 {
-                    // Any status that orders at or below NOT_COMFIRMED counts as still needing
+                    // Any status that orders at or below Pending counts as still needing
                     // confirmation.
-                    if (receipt.Status <= ReceiptStatus.NOT_COMFIRMED)
+                    if (receipt.Status <= DocumentStatus.Pending)
                     {
                         return receipt;
                     }
@@ -928,7 +928,7 @@ namespace DralaNia.ViewModel
                 var receipt = Receipts.GetItemAt(i) as ReceiptInfo;
                 if (receipt != null)
                 {
-                    if (receipt.Status <= ReceiptStatus.NOT_COMFIRMED)
+                    if (receipt.Status <= DocumentStatus.Pending)
                     {
                         return receipt;
                     }

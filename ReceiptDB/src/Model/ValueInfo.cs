@@ -16,6 +16,11 @@ namespace ReceiptDB.Model
         public string Name => Value;
         public bool IsVisible { get; set; } = true;
         public bool IsPreset { get; set; }
+
+        /// <summary>
+        /// The text the searchable combo boxes of the edit view match what is typed against.
+        /// </summary>
+        public override string ToString() => Value;
     }
 
     public class VendorInfo : ValueInfo
