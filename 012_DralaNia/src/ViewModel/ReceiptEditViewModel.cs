@@ -354,7 +354,6 @@ namespace DralaNia.ViewModel
                 return;
             _undo.Push(_lastRecorded);
             _lastRecorded = new ReceiptInfo(_current);
-            CommandManager.InvalidateRequerySuggested();
         }
 
         /// <summary>
@@ -366,7 +365,6 @@ namespace DralaNia.ViewModel
                 return;
             _undo.Push(new ReceiptInfo(_current));
             Load(info);
-            CommandManager.InvalidateRequerySuggested();
         }
 
         private void Undo()
