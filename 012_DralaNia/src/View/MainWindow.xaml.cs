@@ -366,6 +366,18 @@ namespace DralaNia.View
 
         }
 
+        /// <summary>
+        /// Closes the finished state of a send, which the view model waits for.
+        /// </summary>
+        private void ProgressCloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            var progress = ViewModel?.Progress;
+            if (progress != null)
+            {
+                progress.IsBusy = false;
+            }
+        }
+
         public bool IsExportMenuOpened()
         {
             return this.exportMenuPanel.Visibility == Visibility.Visible;
