@@ -366,7 +366,7 @@ namespace DralaNia.ViewModel
 
             var parent = Window.GetWindow(Application.Current.MainWindow);
             //ダイアログで表示
-            var appSetting = new AppSettingView()
+            var appSetting = new DralaNia.View.AppSettingView()
             {
                 ExportDataBase = new ExportDataBase(ExportDataBase),
                 ImportDataBase = new ImportDataBase(ImportDataBase),

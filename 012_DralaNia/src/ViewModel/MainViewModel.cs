@@ -226,35 +226,35 @@ namespace DralaNia.ViewModel
             });
             UploadCommand = CreateCommand((v) =>
             {
-                SendToQBOnline();
+                UploadToQuickbooksOnline();
              }, (v) => 
              {
                  return CanSendToQBOnline();
              });
             SendToXeroCommand = CreateCommand((v) =>
             {
-                SendToXero();
+                ExecuteExportXeroUpload();
             }, (v) =>
             {
                 return CanSendToXero();
             });
             SendToMyobCommand = CreateCommand((v) =>
             {
-                SendToMyob();
+                MyobSendButtonClick();
             }, (v) =>
             {
                 return CanSendToMyob();
             });
             SendToMyobDesktopCommand = CreateCommand((v) =>
             {
-                SendToMyobDesktop();
+                Export_MyObDesktop();
             }, (v) =>
             {
                 return CanSendToMyobDesktop();
             });
             SendToQBDesktopCommand = CreateCommand((v) =>
             {
-                SendToQBDesktop();
+                UploadToQuickBooksDesktop();
             }, (v) =>
             {
                 return CanSendTo();
