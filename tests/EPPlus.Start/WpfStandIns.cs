@@ -150,7 +150,7 @@ namespace EPPlus.Dialog
 
 namespace EPPlus.Util
 {
-    public static class MessageBoxUtil
+    public static partial class MessageBoxUtil
     {
         public static void ShowError(string message)
         {
@@ -177,7 +177,7 @@ namespace EPPlus.Util
 
 namespace EPPlus.Data
 {
-    public class PrintManager
+    public partial class PrintManager
     {
         public static PrintManager GetInstance()
         {
