@@ -107,6 +107,8 @@ namespace DralaNia.View
         public MainWindow()
         {
             InitializeComponent();
+            // The window's view model; Window_Loaded initializes it and shuts down without it.
+            ViewModel = new MainViewModel();
             // Command-line arguments received while the app is running bring this window forward
             // and import the given folder.
             App.ArgsReceived += this.ArgsReceivedEvent;
@@ -362,6 +364,18 @@ namespace DralaNia.View
                 this.receiptEditView.BeginAnimation(WidthProperty, da);
             }
 
+        }
+
+        /// <summary>
+        /// Closes the finished state of a send, which the view model waits for.
+        /// </summary>
+        private void ProgressCloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            var progress = ViewModel?.Progress;
+            if (progress != null)
+            {
+                progress.IsBusy = false;
+            }
         }
 
         public bool IsExportMenuOpened()

@@ -226,35 +226,35 @@ namespace DralaNia.ViewModel
             });
             UploadCommand = CreateCommand((v) =>
             {
-                SendToQBOnline();
+                UploadToQuickbooksOnline();
              }, (v) => 
              {
                  return CanSendToQBOnline();
              });
             SendToXeroCommand = CreateCommand((v) =>
             {
-                SendToXero();
+                ExecuteExportXeroUpload();
             }, (v) =>
             {
                 return CanSendToXero();
             });
             SendToMyobCommand = CreateCommand((v) =>
             {
-                SendToMyob();
+                MyobSendButtonClick();
             }, (v) =>
             {
                 return CanSendToMyob();
             });
             SendToMyobDesktopCommand = CreateCommand((v) =>
             {
-                SendToMyobDesktop();
+                Export_MyObDesktop();
             }, (v) =>
             {
                 return CanSendToMyobDesktop();
             });
             SendToQBDesktopCommand = CreateCommand((v) =>
             {
-                SendToQBDesktop();
+                UploadToQuickBooksDesktop();
             }, (v) =>
             {
                 return CanSendTo();
@@ -907,9 +907,9 @@ namespace DralaNia.ViewModel
                 var receipt = Receipts.GetItemAt(i) as ReceiptInfo;
                 if (receipt != null)
                 {
-                    // Any status that orders at or below NOT_COMFIRMED counts as still needing
+                    // Any status that orders at or below Pending counts as still needing
                     // confirmation.
-                    if (receipt.Status <= ReceiptStatus.NOT_COMFIRMED)
+                    if (receipt.Status <= DocumentStatus.Pending)
                     {
                         return receipt;
                     }
@@ -920,7 +920,7 @@ namespace DralaNia.ViewModel
                 var receipt = Receipts.GetItemAt(i) as ReceiptInfo;
                 if (receipt != null)
                 {
-                    if (receipt.Status <= ReceiptStatus.NOT_COMFIRMED)
+                    if (receipt.Status <= DocumentStatus.Pending)
                     {
                         return receipt;
                     }
