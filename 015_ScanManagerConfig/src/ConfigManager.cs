@@ -116,22 +116,7 @@ namespace ScanManagerConfig
                         // other status gives false.
                         bool isUSB = ret == (int)EXIT_CODE.resultConnectWithOtherIS;
 
-                        PairingWindow wind = new PairingWindow(isUSB);
-                        wind.MIBRevision = MIBRevision;
-                        wind.PushScanEnable = PushScanEnable;
-                        wind.Password = password;
-                        // The password is read from the window when the delegate runs, so an edit
-                        // made in the dialog replaces the command-line value.
-                        wind.DoPairingDelegate = new PairingWindow.DoPairingAction(() =>
-                        {
-
-                            return System.Threading.Tasks.Task.Run(() =>
-                                finder.Finder_SetUniqueID(address, LoadPCUniqueIdOfThisPC(), wind.Password)
-                            );
-
-                        });
-                        wind.Topmost = true;
-                        wind.ShowDialog();
+                        ShowPairingWindow(finder, address, password, isUSB, MIBRevision, PushScanEnable);
 
 
                         // The dialog's own outcome is not used; the exit code always comes from a
@@ -141,6 +126,30 @@ namespace ScanManagerConfig
                 }
             }
             return (int)EXIT_CODE.resultSuccess;
+        }
+
+        /// <summary>
+        /// Shows the pairing window of AddDevice. It stands in its own method so that AddDevice's
+        /// other paths (/silent, /nopairing) run where the window's WPF types cannot load.
+        /// </summary>
+        void ShowPairingWindow(SMDeviceFinderController finder, string address, string password, bool isUSB, int MIBRevision, int PushScanEnable)
+        {
+            PairingWindow wind = new PairingWindow(isUSB);
+            wind.MIBRevision = MIBRevision;
+            wind.PushScanEnable = PushScanEnable;
+            wind.Password = password;
+            // The password is read from the window when the delegate runs, so an edit
+            // made in the dialog replaces the command-line value.
+            wind.DoPairingDelegate = new PairingWindow.DoPairingAction(() =>
+            {
+
+                return System.Threading.Tasks.Task.Run(() =>
+                    finder.Finder_SetUniqueID(address, LoadPCUniqueIdOfThisPC(), wind.Password)
+                );
+
+            });
+            wind.Topmost = true;
+            wind.ShowDialog();
         }
 
         /// <summary>
