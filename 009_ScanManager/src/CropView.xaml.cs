@@ -57,15 +57,24 @@ namespace ScanManager
                 return aspects;
             }
         }
-        public class AspectInfo{
-            public string Title { get; set; }
+        /// <summary>
+        /// An entry of the aspect menu. Title, IsSelected and IsEnabled change while the menu
+        /// exists, so they tell its items.
+        /// </summary>
+        public class AspectInfo : INotifyPropertyChanged {
+            private string title;
+            private bool isSelected;
+            private bool isEnabled;
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            public string Title { get { return title; } set { title = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Title))); } }
             public double Aspect { get; set; }
             public bool KeepAspect { get; set; }
             public bool IsCheckable { get; set; }
             public bool IsSeparator { get; set; }
-            public bool IsSelected { get; set; }
+            public bool IsSelected { get { return isSelected; } set { isSelected = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelected))); } }
 
-            public bool IsEnabled{ get; set; }
+            public bool IsEnabled{ get { return isEnabled; } set { isEnabled = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEnabled))); } }
             public AspectInfo(string title, double aspect, bool Keep, bool ischeckable, bool isSeparator, bool isselected, bool isenabled) {
                 Title = title;
                 Aspect = aspect;

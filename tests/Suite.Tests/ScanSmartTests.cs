@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using DocumentCaptureCore;
@@ -149,6 +151,145 @@ namespace Suite.Tests
                 {
                     key?.DeleteValue("Accepted", false);
                 }
+            }
+        }
+
+        // The image processor needs the driver's registry key (its data folder names the model's
+        // parameter file), as on a machine where ScanSmart starts.
+        static bool RegisterDriver()
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MIVOLIX\Mivolix Scan 2"))
+            {
+                if (key != null)
+                {
+                    return false;
+                }
+            }
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MIVOLIX\Mivolix Scan 2").Dispose();
+            return true;
+        }
+
+        static void UnregisterDriver(bool registered)
+        {
+            if (registered)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\MIVOLIX\Mivolix Scan 2", false);
+            }
+        }
+
+        string Picture(string name, int width, int height, Color color, Color right)
+        {
+            var file = Path.Combine(dir, name);
+            using (var bitmap = new Bitmap(width, height))
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(color);
+                graphics.FillRectangle(new SolidBrush(right), width / 2, 0, width - width / 2, height);
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return file;
+        }
+
+        static Color PixelOf(string file, int x, int y)
+        {
+            using (var bitmap = new Bitmap(file))
+            {
+                return bitmap.GetPixel(x, y);
+            }
+        }
+
+        // Crop (CropCommand with CropView's area and size): the engine stand-in cuts the area out;
+        // an image it cannot read gives the other-error code and no file, which CropCommand turns
+        // into an ArgumentException.
+        [Fact]
+        public void CropCutsTheAreaOutAndAnUnreadableImageFails()
+        {
+            bool registered = RegisterDriver();
+            try
+            {
+                var processor = new ImageProcessor(0x012B);
+                var page = Picture("page.png", 200, 100, Color.Red, Color.Blue);
+
+                int result = processor.ProcessCrop(page, new System.Windows.Rect(100, 0, 100, 100), 100, 60, 0, ImageProcessor.IMAGE_TYPE.TYPE_DOCUMENT, out var cropped);
+
+                Assert.True(result < 3 && File.Exists(cropped));
+                using (var bitmap = new Bitmap(cropped))
+                {
+                    Assert.Equal(new Size(100, 60), bitmap.Size);
+                    Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(50, 30).ToArgb());
+                }
+                Directory.Delete(Path.GetDirectoryName(cropped), true);
+
+                var broken = Path.Combine(dir, "broken.png");
+                File.WriteAllText(broken, "not an image");
+                Assert.Equal(ImageProcessor.IMAGE_PROCESS_RESULT_OTHER_ERROR,
+                    processor.ProcessCrop(broken, new System.Windows.Rect(0, 0, 10, 10), 10, 10, 0, ImageProcessor.IMAGE_TYPE.TYPE_DOCUMENT, out cropped));
+                Assert.Equal(string.Empty, cropped);
+            }
+            finally
+            {
+                UnregisterDriver(registered);
+            }
+        }
+
+        // Combine (StichCommand): the second page, turned by its stitch rotation, is joined beside
+        // or below the first.
+        [Fact]
+        public void StitchJoinsTheTurnedPagesSideBySideOrOneAboveTheOther()
+        {
+            bool registered = RegisterDriver();
+            try
+            {
+                var processor = new ImageProcessor(0x012B);
+                var first = Picture("first.png", 30, 20, Color.Red, Color.Red);
+                var second = Picture("second.png", 10, 40, Color.Blue, Color.Blue);
+
+                int result = processor.ProcessStich(first, second, 0, 90, false, ImageProcessor.IMAGE_TYPE.TYPE_AUTO, out var beside);
+                Assert.True(result < (int)ImageProcessor.RESULT.EXEC_SUCCESS_WITH_ADJUST && File.Exists(beside));
+                result = processor.ProcessStich(first, second, 0, 90, true, ImageProcessor.IMAGE_TYPE.TYPE_AUTO, out var below);
+                Assert.True(result < (int)ImageProcessor.RESULT.EXEC_SUCCESS_WITH_ADJUST && File.Exists(below));
+
+                using (var bitmap = new Bitmap(beside))
+                {
+                    Assert.Equal(new Size(70, 20), bitmap.Size);
+                }
+                Assert.Equal(Color.Blue.ToArgb(), PixelOf(beside, 50, 5).ToArgb());
+                using (var bitmap = new Bitmap(below))
+                {
+                    Assert.Equal(new Size(40, 30), bitmap.Size);
+                }
+                Assert.Equal(Color.Red.ToArgb(), PixelOf(below, 5, 5).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), PixelOf(below, 35, 25).ToArgb());
+                Directory.Delete(Path.GetDirectoryName(beside), true);
+                Directory.Delete(Path.GetDirectoryName(below), true);
+            }
+            finally
+            {
+                UnregisterDriver(registered);
+            }
+        }
+
+        // Enhancement (ImagesRepresentation.SetEditMode): the engine's own work, so the stand-in
+        // hands the page on unchanged as the one processed image.
+        [Fact]
+        public void EnhancementHandsThePageOnAsTheProcessedImage()
+        {
+            bool registered = RegisterDriver();
+            try
+            {
+                var page = Picture("photo.png", 40, 30, Color.Green, Color.Yellow);
+
+                int result = new ImageProcessor(0x012B).ProcessImage(page, ImageProcessor.IMAGE_TYPE.TYPE_PHOTO, false, true, false, false, out List<PROCESS_FILE_INFO> infos);
+
+                Assert.True(result <= ImageProcessor.IMAGE_PROCESS_RESULT_DOCUMENT);
+                var info = Assert.Single(infos);
+                Assert.Equal(0x012B, info.ModelID);
+                Assert.Equal(File.ReadAllBytes(page), File.ReadAllBytes(info.ProcessedImage));
+                Directory.Delete(Path.GetDirectoryName(info.ProcessedImage), true);
+            }
+            finally
+            {
+                UnregisterDriver(registered);
             }
         }
     }
