@@ -120,9 +120,7 @@ namespace DralaNia.QuickBooksDesktop
                 {
                     var lineElm = QBXMLUtil.AddElement(xmlDoc, reqElm, "ExpenseLineAdd", null, null);
                     QBXMLUtil.AddElement(xmlDoc, lineElm, "AccountRef", "ListID", line.AccountRefId);
-                    // The "0" format rounds to a whole number, so 1234.56 is sent as "1235" and
-                    // 0.4 as "0". Fractional amounts do not survive.
-                    QBXMLUtil.AddElement(xmlDoc, lineElm, "Amount", null, line.Amount.ToString("0"));
+                    QBXMLUtil.AddElement(xmlDoc, lineElm, "Amount", null, line.Amount.ToString("0.00"));
                     if (!string.IsNullOrEmpty(line.Memo))
                     {
                         QBXMLUtil.AddElement(xmlDoc, lineElm, "Memo", null, line.Memo);

@@ -141,9 +141,7 @@ namespace DralaNia.QuickBooksDesktop
                 {
                     var lineElm = QBXMLUtil.AddElement(xmlDoc, reqElm, "ExpenseLineAdd", null, null);
                     QBXMLUtil.AddElement(xmlDoc, lineElm, "AccountRef", "ListID", line.AccountRefId);
-                    // Amounts are formatted with "0", so any decimals are rounded away. For
-                    // example, 99.5 is sent as "100".
-                    QBXMLUtil.AddElement(xmlDoc, lineElm, "Amount", null, line.Amount.ToString("0"));
+                    QBXMLUtil.AddElement(xmlDoc, lineElm, "Amount", null, line.Amount.ToString("0.00"));
                     if (!string.IsNullOrEmpty(line.Memo))
                     {
                         QBXMLUtil.AddElement(xmlDoc, lineElm, "Memo", null, line.Memo);
