@@ -37,6 +37,11 @@ namespace TfxUtility
         }
 
         /// <summary>
+        /// The categories in the order of the file.
+        /// </summary>
+        public IEnumerable<TaxCategory> Categories => categories.Values;
+
+        /// <summary>
         /// Empty for an unknown id.
         /// </summary>
         public string GetCategoryFromID(int id)

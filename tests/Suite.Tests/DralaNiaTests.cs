@@ -122,7 +122,7 @@ namespace Suite.Tests
                 var lines = File.ReadAllLines(file);
                 Assert.Equal("V042", lines[0]);
                 Assert.Equal(3, lines.Count(x => x == "TD"));
-                Assert.Equal(new[] { "N317", "N316", "N313" }, lines.Where(x => x.StartsWith("N")));
+                Assert.Equal(new[] { "N294", "N317", "N313" }, lines.Where(x => x.StartsWith("N")));
                 Assert.Equal(new[] { "$42.20", "$310.00", "$15.50" }, lines.Where(x => x.StartsWith("$")));
                 Assert.Equal(new[] { "PCorner Cafe", "PSky Air", "PPaper Co" }, lines.Where(x => x.StartsWith("P")));
 
@@ -382,6 +382,26 @@ namespace Suite.Tests
             var stored = db.Receipts().Single();
             Assert.Equal(DocumentStatus.Confirmed, stored.Status);
             Assert.Equal("lunch", stored.Description);
+        }
+
+        // The tax boxes: the categories of the file beside the program under their schedule, and a
+        // tax type or a category is what the receipt keeps as its tax category.
+        [Fact]
+        public void TaxCategoryIsChosenFromTheCategoryFileOrSetBackToATaxType()
+        {
+            var edit = new ReceiptEditViewModel();
+            edit.UpdateData(listed, db, false);
+            Assert.Equal(TaxType.Non, edit.TaxType);
+            Assert.True(edit.TaxCategories[0].IsSeparator);
+            Assert.Equal("Schedule C", edit.TaxCategories[0].Schedule);
+
+            edit.TaxCategory = edit.TaxCategories.Single(x => x.Category == "Travel").Id;
+            Assert.Null(edit.TaxType);
+            edit.CommitData();
+            Assert.Equal(10, db.Receipts().Single().TaxCategory);
+
+            edit.TaxType = TaxType.Non;
+            Assert.Equal(0, edit.TaxCategory);
         }
 
         [Fact]

@@ -93,9 +93,9 @@ namespace DralaNia.ViewModel
                             CancelToken = Progress.CancelToken,
                             UploadTransactionType = qbTransaction
                         };
-                        // Only the controller for the last receipt closes the progress and clears
-                        // IsBusy, and it does so when it is disposed. If two receipts compare
-                        // equal, the first match also gets the handler.
+                        // Only the controller for the last receipt shows the finished state, then
+                        // closes the progress and clears IsBusy, and it does so when it is disposed.
+                        // If two receipts compare equal, the first match also gets the handler.
                         if (SelectedReceipts.Last().Equals(receipt))
                         {
                             //last page
@@ -103,8 +103,7 @@ namespace DralaNia.ViewModel
                             qController.OnDisposed += () =>
                             {
                                 //done
-                                CloseProgress();
-                                IsBusy = false;
+                                QBOSendProcess();
                             };
                         }
 

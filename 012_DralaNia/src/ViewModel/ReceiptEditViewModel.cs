@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using ReceiptDB;
 using ReceiptDB.Model;
 using ScanManager;
+using DralaNia.Model;
+using TfxUtility;
 
 namespace DralaNia.ViewModel
 {
@@ -85,7 +88,29 @@ namespace DralaNia.ViewModel
         public string SalesTax { get => Get(r => r.SalesTax); set => Set(r => r.SalesTax = value); }
         public decimal Tip { get => Get(r => r.Tip); set => Set(r => r.Tip = value); }
         public ExpenseType ExpenseType { get => Get(r => r.ExpenseType); set => Set(r => r.ExpenseType = value); }
-        public int TaxCategory { get => Get(r => r.TaxCategory); set => Set(r => r.TaxCategory = value); }
+        public int TaxCategory
+        {
+            get => Get(r => r.TaxCategory);
+            set
+            {
+                Set(r => r.TaxCategory = value);
+                RaisePropertyChanged(nameof(TaxType));
+            }
+        }
+
+        /// <summary>
+        /// The tax type box. The receipt's tax category holds a TaxType (Non when it has none) or
+        /// the id of a category of the category file; this is empty while it holds a category.
+        /// </summary>
+        public TaxType? TaxType
+        {
+            get => Enum.IsDefined(typeof(TaxType), TaxCategory) ? (TaxType)TaxCategory : (TaxType?)null;
+            set
+            {
+                if (value.HasValue)
+                    TaxCategory = (int)value.Value;
+            }
+        }
         public string Description { get => Get(r => r.Description); set => Set(r => r.Description = value); }
         public string Comment { get => Get(r => r.Comments); set => Set(r => r.Comments = value); }
         public string PaymentMethod { get => Get(r => r.PaymentMethod); set => Set(r => r.PaymentMethod = value); }
@@ -127,6 +152,28 @@ namespace DralaNia.ViewModel
         }
 
         public IEnumerable<ExpenseType> ExpenseTypes => Enum.GetValues(typeof(ExpenseType)).Cast<ExpenseType>();
+
+        public IEnumerable<TaxType> TaxTypes => Enum.GetValues(typeof(TaxType)).Cast<TaxType>();
+
+        /// <summary>
+        /// The tax category box: the categories of the category file that ships with the program,
+        /// each schedule's under a separator that names it.
+        /// </summary>
+        public List<TaxCategory> TaxCategories { get; } = LoadTaxCategories();
+
+        private static List<TaxCategory> LoadTaxCategories()
+        {
+            var list = new List<TaxCategory>();
+            if (File.Exists(SpecialPath.CategoryInformationFilePath))
+            {
+                foreach (var schedule in new TaxCategoryUtility(SpecialPath.CategoryInformationFilePath).Categories.GroupBy(x => x.Schedule))
+                {
+                    list.Add(new TaxCategory { Schedule = schedule.Key, IsSeparator = true });
+                    list.AddRange(schedule);
+                }
+            }
+            return list;
+        }
 
         private T Get<T>(Func<ReceiptInfo, T> get)
         {
