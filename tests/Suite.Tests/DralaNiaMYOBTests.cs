@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using DralaNia.MYOB;
@@ -14,77 +11,6 @@ using Xunit;
 
 namespace Suite.Tests
 {
-    /// <summary>
-    /// A small HTTP server on 127.0.0.1 standing in for a cloud API: each request goes to the
-    /// handler, which answers with a status and a JSON body. Requests are kept for the asserts.
-    /// </summary>
-    internal sealed class LocalHttpServer : IDisposable
-    {
-        public class Request
-        {
-            public string Method;
-            public string Path;
-            public string Query;
-            public byte[] Body;
-            public System.Collections.Specialized.NameValueCollection Headers;
-            public string Text => Encoding.UTF8.GetString(Body);
-        }
-
-        readonly HttpListener listener = new HttpListener();
-        readonly Func<Request, Tuple<int, string>> handler;
-        public readonly List<Request> Requests = new List<Request>();
-        public readonly string BaseUri;
-
-        public LocalHttpServer(Func<Request, Tuple<int, string>> handler)
-        {
-            this.handler = handler;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUri = $"http://127.0.0.1:{port}/";
-            listener.Prefixes.Add(BaseUri);
-            listener.Start();
-            Task.Run(Serve);
-        }
-
-        async Task Serve()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await listener.GetContextAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var body = new MemoryStream();
-                context.Request.InputStream.CopyTo(body);
-                var request = new Request { Method = context.Request.HttpMethod, Path = context.Request.Url.AbsolutePath, Query = Uri.UnescapeDataString(context.Request.Url.Query), Body = body.ToArray(), Headers = context.Request.Headers };
-                Tuple<int, string> answer;
-                lock (Requests)
-                {
-                    Requests.Add(request);
-                    answer = handler(request);
-                }
-                var bytes = Encoding.UTF8.GetBytes(answer.Item2);
-                context.Response.StatusCode = answer.Item1;
-                context.Response.ContentType = "application/json";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-    }
-
     public class DralaNiaMYOBTests
     {
         static ReceiptInfo Receipt(string vendor, string category)

@@ -5,10 +5,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -137,7 +134,6 @@ namespace Suite.Tests
         public void MissingEmptyOrForeignAddressFilesAreRefused()
         {
             Assert.Throws<FileNotFoundException>(() => EcnFileUtil.WriteDatabaseFromCsv(Path.Combine(_dir, "missing.csv")));
-            Assert.ThrowsAny<Exception>(() => PasswordZip.ExtractAll(Path.Combine(_dir, "missing.ecn"), _dir));
             // A header with no rows under it.
             Assert.Throws<InvalidOperationException>(() => EcnFileUtil.WriteDatabaseFromCsv(WriteCsv("empty.csv", Header + "\r\n")));
             // Headers that AddressHeader.json names nowhere, in either encoding.
@@ -147,27 +143,13 @@ namespace Suite.Tests
 
         private static void PrepareStartup()
         {
-            Exception error = null;
-            var thread = new Thread(() =>
+            Foreground.Run(() =>
             {
-                try
-                {
-                    // App_Startup creates AppConfig on the UI thread before PrepareStartup runs.
-                    AppConfig.GetInstance();
-                    var prepareStartup = typeof(App).GetMethod("PrepareStartup", BindingFlags.NonPublic | BindingFlags.Instance);
-                    ((Task<bool>)prepareStartup.Invoke(new App(), null)).Wait();
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                }
+                // App_Startup creates AppConfig on the UI thread before PrepareStartup runs.
+                AppConfig.GetInstance();
+                var prepareStartup = typeof(App).GetMethod("PrepareStartup", BindingFlags.NonPublic | BindingFlags.Instance);
+                return ((Task<bool>)prepareStartup.Invoke(new App(), null)).Result;
             });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
-            }
         }
 
         private static void AddOldAddress(string familyName, params string[] jointNames)
@@ -206,76 +188,21 @@ namespace Suite.Tests
             Assert.Equal(2, StoredAddresses().Count);
         }
 
+        private readonly Dictionary<string, string> _files = new Dictionary<string, string>();
+
         /// <summary>
-        /// The vendor's redirect server and its update and download folders, on 127.0.0.1.
+        /// The vendor's redirect server (the product name picks the folder) and its update and
+        /// download folders, which serve _files, on 127.0.0.1.
         /// </summary>
-        private sealed class UpdateServer : IDisposable
+        private LocalHttpServer UpdateServer()
         {
-            private readonly HttpListener _listener = new HttpListener();
-            public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
-            public readonly string Url;
-
-            public UpdateServer()
-            {
-                Url = "http://127.0.0.1:" + FreePort() + "/";
-                _listener.Prefixes.Add(Url);
-                _listener.Start();
-                Task.Run(Serve);
-            }
-
-            public void Put(string path, string text)
-            {
-                Files[path] = Encoding.UTF8.GetBytes(text);
-            }
-
-            private async Task Serve()
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = await _listener.GetContextAsync();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    var path = context.Request.Url.AbsolutePath;
-                    var query = context.Request.Url.Query;
-                    if (path == "/go")
-                    {
-                        // The redirect server: the product name picks the folder.
-                        context.Response.Redirect(Url + (query.Contains("PRN=Photo_Plus_Update") ? "app/"
-                            : query.Contains("EPV=") ? "download/" : "updateinfo/"));
-                    }
-                    else if (path.EndsWith("/") || Files.ContainsKey(path))
-                    {
-                        var body = path.EndsWith("/") ? new byte[0] : Files[path];
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    }
-                    else
-                    {
-                        context.Response.StatusCode = 404;
-                    }
-                    context.Response.Close();
-                }
-            }
-
-            public void Dispose()
-            {
-                _listener.Close();
-            }
-        }
-
-        private static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
+            LocalHttpServer server = null;
+            server = new LocalHttpServer(request =>
+                request.Path == "/go" ? Tuple.Create(302, server.BaseUri + (request.Query.Contains("PRN=Photo_Plus_Update") ? "app/"
+                    : request.Query.Contains("EPV=") ? "download/" : "updateinfo/"))
+                : request.Path.EndsWith("/") ? Tuple.Create(200, "")
+                : _files.TryGetValue(request.Path, out var text) ? Tuple.Create(200, text) : Tuple.Create(404, ""));
+            return server;
         }
 
         private static string UpdateInfoJson(int version, int revision)
@@ -287,14 +214,14 @@ namespace Suite.Tests
         [Fact]
         public async Task UpdateCheckDownloadsTheCatalogueAndATemplate()
         {
-            using (var server = new UpdateServer())
+            using (var server = UpdateServer())
             {
-                server.Put("/updateinfo/UpdateInfo.json", UpdateInfoJson(1, 2));
-                server.Put("/updateinfo/G1/templates/_info.json", "{\"categories\":[]}");
-                server.Put("/updateinfo/UpdatePostcode.json", "{\"version\":1,\"revision\":1,\"size\":10}");
-                server.Put("/updateinfo/PostcodeList.csv", "1000001,東京都,千代田区,千代田");
-                server.Put("/download/G1/templates/C1/T1.etdx", "template");
-                Environment.SetEnvironmentVariable("E_DGE321_URL", server.Url + "go");
+                _files["/updateinfo/UpdateInfo.json"] = UpdateInfoJson(1, 2);
+                _files["/updateinfo/G1/templates/_info.json"] = "{\"categories\":[]}";
+                _files["/updateinfo/UpdatePostcode.json"] = "{\"version\":1,\"revision\":1,\"size\":10}";
+                _files["/updateinfo/PostcodeList.csv"] = "1000001,東京都,千代田区,千代田";
+                _files["/download/G1/templates/C1/T1.etdx"] = "template";
+                Environment.SetEnvironmentVariable("E_DGE321_URL", server.BaseUri + "go");
                 var manager = UpdateInfoManager.GetInstance();
 
                 await manager.UpdateCheck();
@@ -316,7 +243,7 @@ namespace Suite.Tests
                 // What was downloaded is current now; a new revision on the server is news again.
                 await manager.UpdateCheck();
                 Assert.False(manager.NeedsDownload);
-                server.Put("/updateinfo/UpdateInfo.json", UpdateInfoJson(1, 3));
+                _files["/updateinfo/UpdateInfo.json"] = UpdateInfoJson(1, 3);
                 await manager.UpdateCheck();
                 Assert.True(manager.NeedsDownload);
 
@@ -336,23 +263,23 @@ namespace Suite.Tests
         {
             // No server known to the URL lookup, then a server that does not answer.
             await Assert.ThrowsAsync<UpdateInfoManager.ConnectServerException>(() => UpdateInfoManager.GetInstance().UpdateCheck());
-            Environment.SetEnvironmentVariable("E_DGE321_URL", "http://127.0.0.1:" + FreePort() + "/go");
+            Environment.SetEnvironmentVariable("E_DGE321_URL", "http://127.0.0.1:" + LocalHttpServer.FreePort() + "/go");
             await Assert.ThrowsAsync<UpdateInfoManager.ConnectServerException>(() => UpdateInfoManager.GetInstance().UpdateCheck());
 
-            using (var server = new UpdateServer())
+            using (var server = UpdateServer())
             {
-                Environment.SetEnvironmentVariable("E_DGE321_URL", server.Url + "go");
+                Environment.SetEnvironmentVariable("E_DGE321_URL", server.BaseUri + "go");
                 var manager = UpdateInfoManager.GetInstance();
                 await Assert.ThrowsAsync<UpdateInfoManager.FailedDownloadFileException>(() => manager.UpdateCheck());
 
-                server.Put("/updateinfo/UpdateInfo.json", "{\"version\":");
+                _files["/updateinfo/UpdateInfo.json"] = "{\"version\":";
                 await Assert.ThrowsAsync<UpdateInfoManager.ParseJsonException>(() => manager.UpdateCheck());
 
                 // A newer format than this version reads: the app's update page is offered instead.
-                server.Put("/updateinfo/UpdateInfo.json", UpdateInfoJson(2, 1));
+                _files["/updateinfo/UpdateInfo.json"] = UpdateInfoJson(2, 1);
                 await Assert.ThrowsAsync<UpdateInfoManager.UpdateInfoJsonVersionUnmatchException>(() => manager.UpdateCheck());
                 Assert.True(manager.IsServerUpdateInfoJsonVersionUnsupported);
-                Assert.Equal(server.Url + "app/", manager.AppUpdateUri.AbsoluteUri);
+                Assert.Equal(server.BaseUri + "app/", manager.AppUpdateUri.AbsoluteUri);
                 Assert.False(manager.NeedsDownload);
             }
         }

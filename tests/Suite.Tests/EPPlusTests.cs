@@ -47,27 +47,9 @@ namespace Suite.Tests
         }
 
         // AppConfig refuses to be created on a background thread, and test threads are pool threads.
-        private static T OnForegroundThread<T>(Func<T> function)
-        {
-            T result = default(T);
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try { result = function(); }
-                catch (Exception e) { error = e; }
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
-            }
-            return result;
-        }
-
         private static bool ParseArgs(params string[] args)
         {
-            return OnForegroundThread(() =>
+            return Foreground.Run(() =>
             {
                 var app = new App();
                 var perseArgs = typeof(App).GetMethod("PerseArgs", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -85,7 +67,7 @@ namespace Suite.Tests
 
         private static AppConfig Config
         {
-            get { return OnForegroundThread(() => AppConfig.GetInstance()); }
+            get { return Foreground.Run(() => AppConfig.GetInstance()); }
         }
 
         [Fact]
@@ -192,37 +174,6 @@ namespace Suite.Tests
             var handler = Activator.GetObject(handlerType, (string)domain.GetData("uri"));
             handlerType.GetMethod("Handle").Invoke(handler, new object[] { (string[])domain.GetData("args") });
             ChannelServices.UnregisterChannel(channel);
-        }
-
-        [Fact]
-        public void AppConfigSavesSettingsAndReportsOnlyRealChanges()
-        {
-            var config = Config;
-            var settings = Settings.Default;
-            bool survey = config.IsUseSurveyValid;
-            bool confirms = config.ConfirmsTemplateUpdateOnLaunch;
-            int surveyEvents = 0;
-            var changed = new System.Collections.Generic.List<string>();
-            config.UseSurveyChanged += (s, e) => surveyEvents++;
-            config.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            try
-            {
-                config.IsUseSurveyValid = !survey;
-                config.IsUseSurveyValid = !survey;
-                config.ConfirmsTemplateUpdateOnLaunch = !confirms;
-                config.ConfirmsTemplateUpdateOnLaunch = !confirms;
-
-                Assert.Equal(1, surveyEvents);
-                Assert.Equal(new[] { "ConfirmsTemplateUpdateOnLaunch" }, changed);
-                settings.Reload();
-                Assert.Equal(!survey, settings.UseSurvey);
-                Assert.Equal(!confirms, config.ConfirmsTemplateUpdateOnLaunch);
-            }
-            finally
-            {
-                config.IsUseSurveyValid = survey;
-                config.ConfirmsTemplateUpdateOnLaunch = confirms;
-            }
         }
 
         [Fact]

@@ -15,12 +15,6 @@ namespace Suite.Tests
         const string AppPathsKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\ENScript.exe";
         readonly string dir = Path.Combine(Path.GetTempPath(), "EvernoteActionTests-" + Guid.NewGuid().ToString("N"));
 
-        class ScannedFile : IFileInfo
-        {
-            public string FileName { get; set; }
-            public object GetProperty(string name) { return null; }
-        }
-
         public EvernoteActionTests()
         {
             Directory.CreateDirectory(dir);

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Services;
-using Mivolix.Action;
 using Mivolix.DocumentCapture.Action;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -24,12 +20,6 @@ namespace Suite.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "GmailActionTests-" + Guid.NewGuid().ToString("N"));
 
-        class ScannedFile : IFileInfo
-        {
-            public string FileName { get; set; }
-            public object GetProperty(string name) { return null; }
-        }
-
         public GmailActionTests()
         {
             Directory.CreateDirectory(dir);
@@ -40,44 +30,14 @@ namespace Suite.Tests
             Directory.Delete(dir, true);
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         // Sign-in cannot run here (its OAuth client is a hidden resource), so the action gets the
         // Gmail service that LoginAsync would make, pointed at a server on 127.0.0.1 instead of
         // Google's.
         [Fact]
         public void SendsOneMimeMessageWithBothScansAndKeepsTheLastTenRecipients()
         {
-            string prefix = "http://127.0.0.1:" + FreePort() + "/";
-            var server = new HttpListener();
-            server.Prefixes.Add(prefix);
-            server.Start();
-            try
+            using (var server = new LocalHttpServer(request => Tuple.Create(200, "{\"id\":\"18c0\"}")))
             {
-                var request = Task.Run(() =>
-                {
-                    var context = server.GetContext();
-                    string path = context.Request.Url.AbsolutePath;
-                    Stream input = context.Request.InputStream;
-                    if (context.Request.Headers["Content-Encoding"] == "gzip")
-                    {
-                        input = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress);
-                    }
-                    string body = new StreamReader(input).ReadToEnd();
-                    byte[] answer = Encoding.UTF8.GetBytes("{\"id\":\"18c0\"}");
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                    return context.Request.HttpMethod + " " + path + " " + body;
-                });
-
                 var action = new GmailActionImpl
                 {
                     Username = "scanner@example.com",
@@ -88,18 +48,22 @@ namespace Suite.Tests
                     History = Enumerable.Range(0, 9).Select(i => "old" + i + "@example.com").ToList(),
                 };
                 typeof(GmailActionImpl).GetField("gmailService", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(action, new GmailService(new BaseClientService.Initializer { ApplicationName = "test", BaseUri = prefix }));
+                    .SetValue(action, new GmailService(new BaseClientService.Initializer { ApplicationName = "test", BaseUri = server.BaseUri }));
                 File.WriteAllText(Path.Combine(dir, "page1.jpg"), "first page");
                 File.WriteAllText(Path.Combine(dir, "page2.pdf"), "second page");
                 action.AddFile(new ScannedFile { FileName = Path.Combine(dir, "page1.jpg") });
                 action.AddFile(new ScannedFile { FileName = Path.Combine(dir, "page2.pdf") });
                 action.DoAction();
 
-                Assert.True(request.Wait(30000));
-                string[] sent = request.Result.Split(new[] { ' ' }, 3);
-                Assert.Equal("POST", sent[0]);
-                Assert.Equal("/gmail/v1/users/me/messages/send", sent[1]);
-                string raw = (string)JObject.Parse(sent[2])["raw"];
+                var sent = server.Requests.Single();
+                Assert.Equal("POST", sent.Method);
+                Assert.Equal("/gmail/v1/users/me/messages/send", sent.Path);
+                Stream body = new MemoryStream(sent.Body);
+                if (sent.Headers["Content-Encoding"] == "gzip")
+                {
+                    body = new System.IO.Compression.GZipStream(body, System.IO.Compression.CompressionMode.Decompress);
+                }
+                string raw = (string)JObject.Parse(new StreamReader(body).ReadToEnd())["raw"];
                 raw = raw.Replace('-', '+').Replace('_', '/');
                 raw = raw.PadRight(raw.Length + (4 - raw.Length % 4) % 4, '=');
                 var message = MimeKit.MimeMessage.Load(new MemoryStream(Convert.FromBase64String(raw)));
@@ -118,10 +82,6 @@ namespace Suite.Tests
                 // Not kept (IsSaveSetting is off): the fields are cleared once sent.
                 Assert.Equal("", action.Address_To);
                 Assert.Equal("", action.Subject);
-            }
-            finally
-            {
-                server.Close();
             }
         }
 

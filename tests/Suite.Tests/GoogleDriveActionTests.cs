@@ -13,12 +13,6 @@ namespace Suite.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "GoogleDriveActionTests-" + Guid.NewGuid().ToString("N"));
 
-        class ScannedFile : IFileInfo
-        {
-            public string FileName { get; set; }
-            public object GetProperty(string name) { return null; }
-        }
-
         public GoogleDriveActionTests()
         {
             Directory.CreateDirectory(dir);

@@ -18,12 +18,6 @@ namespace Suite.Tests
         static readonly Guid MailTypeId = new Guid("317607E5-ACE0-4ae9-BEEB-9E92354FE17E");
         readonly string dir = Path.Combine(Path.GetTempPath(), "MailActionTests-" + Guid.NewGuid().ToString("N"));
 
-        class ScannedFile : IFileInfo
-        {
-            public string FileName { get; set; }
-            public object GetProperty(string name) { return null; }
-        }
-
         public MailActionTests()
         {
             Directory.CreateDirectory(dir);

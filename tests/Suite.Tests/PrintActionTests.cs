@@ -13,12 +13,6 @@ namespace Suite.Tests
         static readonly Guid PrintTypeId = new Guid("4BC1135B-AFE0-483f-8B86-1F5DA1314D55");
         readonly string dir = Path.Combine(Path.GetTempPath(), "PrintActionTests-" + Guid.NewGuid().ToString("N"));
 
-        class ScannedFile : IFileInfo
-        {
-            public string FileName { get; set; }
-            public object GetProperty(string name) { return null; }
-        }
-
         public PrintActionTests()
         {
             Directory.CreateDirectory(dir);
