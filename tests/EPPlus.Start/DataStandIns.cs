@@ -1,7 +1,7 @@
-// Test-only stand-ins, temporary until EPPlus.exe builds whole, for the template data model,
-// ProjectManager and UndoManager (compiled from 001_EPPlus/src unchanged): the WPF types and
-// helpers those files name outside the paths under test, and the members of the classes later
-// issues add (PrintManager, ApfManager, UpdateInfoManager, the address book) that they call.
+// Test-only stand-ins for the template data model, ProjectManager and UndoManager (compiled from
+// 001_EPPlus/src unchanged, as Mono cannot load EPPlus.exe's WPF classes): the WPF types and
+// helpers those files name outside the paths under test, and the members of PrintManager and
+// ApfManager that they call.
 // The print area is a postcard at 360 dpi, every paper size is supported, and there is no image
 // enhancement and no downloaded template folder.
 using System;
