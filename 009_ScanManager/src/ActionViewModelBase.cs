@@ -14,18 +14,9 @@ namespace ScanManager
     /// with them, whether the pages are also saved on this computer, and the progress of the save
     /// or transfer.
     /// </summary>
-    public class ActionViewModelBase : ViewModelBase, IProgressInfo
+    public class ActionViewModelBase : ProgressInfoViewModel
     {
         private bool isNeedSave;
-        private bool isBusy;
-        private string progressText;
-        private string progressTitle;
-        private ImageSource progressIcon;
-        private ImageSource progressImage;
-        private bool isIndeterminateProgress;
-        private int progress;
-        private bool showCancelButton;
-        private bool showCloseButton;
 
         public SaveSettingsControlViewModel saveSettingsViewModel { get; } = new SaveSettingsControlViewModel();
 
@@ -85,49 +76,5 @@ namespace ScanManager
             IsIndeterminateProgress = false;
             Progress = e.ProgressPercentage;
         }
-
-        #region IProgressInfo
-
-        /// <summary>Setting it starts an indeterminate bar at 0; clearing it hides the bar.</summary>
-        public bool IsBusy
-        {
-            get { return isBusy; }
-            set
-            {
-                Progress = 0;
-                IsIndeterminateProgress = value;
-                SetProperty(ref isBusy, value);
-            }
-        }
-
-        public string ProgressText { get { return progressText; } set { SetProperty(ref progressText, value); } }
-
-        public string ProgressTitle { get { return progressTitle; } set { SetProperty(ref progressTitle, value); } }
-
-        public ImageSource ProgressIcon { get { return progressIcon; } set { SetProperty(ref progressIcon, value); } }
-
-        public bool IsIndeterminateProgress { get { return isIndeterminateProgress; } set { SetProperty(ref isIndeterminateProgress, value); } }
-
-        public int Progress { get { return progress; } set { SetProperty(ref progress, value); } }
-
-        public virtual bool ShowCancelButton { get { return showCancelButton; } set { SetProperty(ref showCancelButton, value); } }
-
-        public bool ShowCloseButton { get { return showCloseButton; } set { SetProperty(ref showCloseButton, value); } }
-
-        public EventHandler CancelRequested { get; set; }
-
-        public bool HasProgressImage => ProgressImage != null;
-
-        public ImageSource ProgressImage
-        {
-            get { return progressImage; }
-            set
-            {
-                SetProperty(ref progressImage, value);
-                RaisePropertyChanged(nameof(HasProgressImage));
-            }
-        }
-
-        #endregion
     }
 }
