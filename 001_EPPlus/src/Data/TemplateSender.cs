@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
@@ -73,35 +74,21 @@ namespace EPPlus.Data
 
         public void SetFont(string fontName)
         {
-            if (fontInfo == null)
-            {
-                fontInfo = new TemplateFontInfo();
-            }
-            fontInfo.fontName = fontName;
-            if (senderInfo != null)
-            {
-                if (senderInfo.fontInfo == null)
-                {
-                    senderInfo.fontInfo = new TemplateFontInfo();
-                }
-                senderInfo.fontInfo.fontName = fontName;
-            }
+            SetOnFonts(font => font.fontName = fontName);
         }
 
         public void SetFontColor(Color color)
         {
-            if (fontInfo == null)
-            {
-                fontInfo = new TemplateFontInfo();
-            }
-            fontInfo.Color = color;
+            SetOnFonts(font => font.Color = color);
+        }
+
+        /// <summary>Applies a change to the block's font and to the sender info's font.</summary>
+        private void SetOnFonts(Action<TemplateFontInfo> set)
+        {
+            set(fontInfo ?? (fontInfo = new TemplateFontInfo()));
             if (senderInfo != null)
             {
-                if (senderInfo.fontInfo == null)
-                {
-                    senderInfo.fontInfo = new TemplateFontInfo();
-                }
-                senderInfo.fontInfo.Color = color;
+                set(senderInfo.fontInfo ?? (senderInfo.fontInfo = new TemplateFontInfo()));
             }
         }
 
